@@ -1,0 +1,7 @@
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Graphics;
+
+
+class OldBug : Enemy
+{
+}

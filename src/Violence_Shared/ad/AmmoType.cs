@@ -1,0 +1,13 @@
+internal enum AmmoType
+{
+	AmmoPistol,
+	AmmoShotgun,
+	AmmoRifle,
+	AmmoFrag,
+	AmmoDynamite,
+	AmmoMine,
+	AmmoFist,
+	AmmoKnife,
+	AmmoTool,
+	AmmoLast
+}

@@ -1,0 +1,5 @@
+internal enum DragonType
+{
+	Left,
+	Right
+}

@@ -1,0 +1,7 @@
+internal enum FlyType
+{
+	Left,
+	Top,
+	Right,
+	Bottom
+}

@@ -1,0 +1,6 @@
+internal enum RaidState
+{
+	RaidingTo,
+	RaidingCircle,
+	RaidingFrom
+}
