@@ -4104,7 +4104,7 @@ class LevelMgr
                                 circle.SetDisplaySize((int) (ht.radius * 2 * ratio), (int) (ht.radius * 2 * ratio));
                                 circle.Draw(sb, e.x + (float) (Math.Cos(e.angle + ht.angle) * ht.dist * ratio) - (startTilesSubX + shiftTilesSubX), e.y + (float) (Math.Sin(e.angle + ht.angle) * ht.dist * ratio) - (startTilesSubY + shiftTilesSubY), 0);
                             }
-                            Numbers.Draw(sb, e.x - (startTilesSubX + shiftTilesSubX), e.y - (startTilesSubY + shiftTilesSubY), e.health);
+                            Numbers.Draw(sb, e.x - (startTilesSubX + shiftTilesSubX), e.y - (startTilesSubY + shiftTilesSubY), e.health, Color.White);
                         }
                     }
                 }
@@ -4397,7 +4397,7 @@ class LevelMgr
             else
             {
                 this.iconCrystals.BasicDraw(sb);
-                Numbers.Draw(sb, this.numCrystalsX, this.numCrystalsY, this.numCrystals);
+                Numbers.Draw(sb, this.numCrystalsX, this.numCrystalsY, this.numCrystals, Color.White);
             }
             if (this.numEnemies == 0)
             {
@@ -4412,7 +4412,7 @@ class LevelMgr
             else
             {
                 this.iconEnemies.BasicDraw(sb);
-                Numbers.Draw(sb, this.numEnemiesX, this.numEnemiesY, this.numEnemies);
+                Numbers.Draw(sb, this.numEnemiesX, this.numEnemiesY, this.numEnemies, Color.White);
             }
         }
     }

@@ -18,6 +18,10 @@ class Menu
     // number of columns of levels in a campaign episode
     const int LEVEL_COLUMNS = 5;
 
+    // results of CheckPauseMenu and of Update's (-2, x)
+    internal const int PAUSE_RESUME = 1, PAUSE_MUSIC_ON = 2, PAUSE_MUSIC_OFF = 3, PAUSE_SOUND_ON = 4, PAUSE_SOUND_OFF = 5, PAUSE_QUIT = 6;
+    internal const int MAIN_MENU_FACEBOOK = -2, MAIN_MENU_RESET = -3;
+
     Texture2D v2Texture, yearTexture, evmevikTexture, levelTextTexture;
 
     Texture2D mainMenuTexture, epMenuTexture, epSubMenuTexture, starTexture;
@@ -264,7 +268,7 @@ class Menu
         player.Load(screenWidth, screenHeight, ratio);
 
         pixels = new PixelExplosions();
-        pixels.Load(ratio);
+        pixels.Load(ratio, null);
 
         ember = new Ember();
         ember.Load(screenWidth, screenHeight, ratio);
@@ -1103,8 +1107,8 @@ class Menu
             tweakBodyAngle += 0.01f;
             player.SetAngle(tweakBodyAngle);
             player.Draw(spriteBatch, (int)(x), (int)(y), 0, 0);
-            pixels.DrawActive(spriteBatch);
-            pixels.DrawInactive(spriteBatch);
+            pixels.DrawActive(spriteBatch, 0, 0);
+            pixels.DrawInactive(spriteBatch, 0, 0);
         }
         else if(menuState == MenuState.ARM_SHOP)
         {

@@ -250,7 +250,7 @@ public class WallMgr
 							for (int i = 0; i < numFlees; i++)
 							{
 								var newFly = new Fly();
-								newFly.Init(spawners[spawnIndex].xPos, spawners[spawnIndex].yPos - i, Violence2.FlyType.Top, i == 0, rand.Next(0, 5));
+								newFly.Init(spawners[spawnIndex].xPos, spawners[spawnIndex].yPos - i, FlyType.Top, i == 0, rand.Next(0, 5));
 								if (newFly.IsLeader)
 								{
 									leaderFly = newFly;

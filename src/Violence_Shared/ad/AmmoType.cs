@@ -9,5 +9,7 @@ internal enum AmmoType
 	AmmoFist,
 	AmmoKnife,
 	AmmoTool,
-	AmmoLast
+	AmmoLast,
+	AmmoAmount = AmmoLast,
+	AmmoRC = AmmoFist
 }

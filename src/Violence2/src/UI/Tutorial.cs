@@ -508,7 +508,7 @@ class Tutorial
 			if (!hasCompletedLevel)
 			{
 				tapHereToStart.SetDisplaySize(tapHereToStart.OrigWidth * scale, tapHereToStart.OrigHeight * scale);
-				if (menu.menuState == Menu.MenuState.MAIN)
+				if (menu.menuState == Menu.MenuState.MAIN_MENU)
 				{
 					tapHereToStart.SetPos((41 * ratio) - (tapHereToStart.Width - tapHereToStart.OrigWidth) / 2, (66 * ratio) - (tapHereToStart.Height - tapHereToStart.OrigHeight));
 					tapHereToStart.BasicDrawAddPos(sb, menu.mainMenuRect.Left, menu.mainMenuRect.Top);
@@ -533,7 +533,7 @@ class Tutorial
 				{
 					lastHasCompletedLevel = true;
 				}
-				if (menu.menuState == Menu.MenuState.MAIN ||
+				if (menu.menuState == Menu.MenuState.MAIN_MENU ||
 					menu.menuState == Menu.MenuState.CAMPAIGN ||
 					menu.menuState == Menu.MenuState.CAMP_EP1)
 				{
@@ -543,7 +543,7 @@ class Tutorial
 			else if (!hasBoughtPistol && !menu.upgradeTreeWeapons.hasPistol)
 			{
 				tapHereToGun.SetDisplaySize(tapHereToGun.OrigWidth * scale, tapHereToGun.OrigHeight * scale);
-				if (menu.menuState == Menu.MenuState.MAIN)
+				if (menu.menuState == Menu.MenuState.MAIN_MENU)
 				{
 					tapHereToGun.SetPosRatio(856 - (tapHereToGun.Width - tapHereToGun.OrigWidth) / 2, 8 - (tapHereToGun.Height - tapHereToGun.OrigHeight));
 					tapHereToGun.BasicDrawAddPos(sb, menu.mainMenuRect.Left, menu.mainMenuRect.Top);
@@ -583,7 +583,7 @@ class Tutorial
 				{
 					lastHasPistol = true;
 				}
-				if (menu.menuState == Menu.MenuState.MAIN ||
+				if (menu.menuState == Menu.MenuState.MAIN_MENU ||
 					menu.menuState == Menu.MenuState.ARM_WEAPONS ||
 					menu.menuState == Menu.MenuState.ARMORY)
 				{

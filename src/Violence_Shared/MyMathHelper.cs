@@ -1,0 +1,4 @@
+internal class MyMathHelper
+{
+	internal const double PI = System.Math.PI;
+}
