@@ -24,7 +24,7 @@ namespace Android.App
 
         protected virtual void OnResume() { }
 
-        public void SetContentView(Android.Views.View view) { }
+        public virtual void SetContentView(Android.Views.View view) { }
 
         // What the launcher does when it starts the activity.
         public void Launch()

@@ -15,8 +15,13 @@ namespace Microsoft.Xna.Framework
         protected override void OnCreate(Android.OS.Bundle savedInstanceState)
         {
             Current = this;
-            TouchScreen.Attach();
             base.OnCreate(savedInstanceState);
+        }
+
+        // The game's view goes on the screen: from here on the screen's touches reach it.
+        public override void SetContentView(Android.Views.View view)
+        {
+            TouchScreen.Attach();
         }
 
         // The phone's launcher starting the MainLauncher activity.
@@ -37,7 +42,7 @@ namespace Microsoft.Xna.Framework
     // The touch screen: each mouse press, drag and release becomes a touch in TouchPanel.
     public static unsafe class TouchScreen
     {
-        static readonly MethodInfo addEvent = typeof(TouchPanel).GetMethod("AddEvent", BindingFlags.NonPublic | BindingFlags.Static);
+        static readonly MethodInfo addEvent = typeof(TouchPanel).GetMethod("AddEvent", BindingFlags.NonPublic | BindingFlags.Static, new[] { typeof(int), typeof(TouchLocationState), typeof(Vector2), typeof(bool) });
         static bool isDown;
 
         public static void Touch(TouchLocationState state, Vector2 position)

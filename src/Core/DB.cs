@@ -141,6 +141,7 @@ public class DB
         db.DropCollection("credits");
         db.DropCollection("armory");
         db.DropCollection("tutorial");
+        UpdateGear();
 
         if (LicenseCreditsStarter)
             SetCredits(GetCredits() + CREDITS_STARTER_AMOUNT);

@@ -37,6 +37,7 @@ internal class Enemy : Character
     {
         isWall = true;
         wallSpeed = speed;
+        lastY = y;
     }
 
     internal virtual void UpdateHits()
