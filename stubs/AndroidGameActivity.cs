@@ -47,7 +47,7 @@ namespace Microsoft.Xna.Framework
 
         public static void Touch(TouchLocationState state, Vector2 position)
         {
-            addEvent.Invoke(null, new object[] { 1, state, position, true });
+            addEvent.Invoke(null, new object[] { 1, state, position, false });
         }
 
         [DllImport("libSDL2-2.0.so.0")]
@@ -55,7 +55,6 @@ namespace Microsoft.Xna.Framework
 
         internal static void Attach()
         {
-            TouchPanel.EnableMouseTouchPoint = true;
             SDL_AddEventWatch(&Watch, IntPtr.Zero);
         }
 

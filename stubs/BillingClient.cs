@@ -109,9 +109,9 @@ namespace Android.BillingClient.Api
         // The store's catalogue: SKU, title, price.
         static readonly string[,] catalogue =
         {
-            { "credits_starter_pack", "Credits starter pack", "0,99 €" },
-            { "credits_ultimate_pack", "Credits ultimate pack", "2,99 €" },
-            { "tweak_pack", "Tweaks pack", "1,99 €" },
+            { "credits_starter_pack", "Credits starter pack", "$0.99" },
+            { "credits_ultimate_pack", "Credits ultimate pack", "$2.99" },
+            { "tweak_pack", "Tweaks pack", "$1.99" },
         };
 
         // The purchases the store knows of: empty unless a test records one.

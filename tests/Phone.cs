@@ -80,6 +80,13 @@ sealed class Phone : IDisposable
         });
     }
 
+    // A tap in the middle of a touch rectangle given as the menu code gives it: unscaled, from a screen rectangle's corner.
+    internal void TapOn(Rectangle area, int left, int top, int width, int height)
+    {
+        float ratio = Shared.GetRatio();
+        Tap(area.X + (left + width / 2f) * ratio, area.Y + (top + height / 2f) * ratio);
+    }
+
     public void Dispose()
     {
         OnUiThread(() => Game.Dispose());
