@@ -60,7 +60,12 @@ sealed class Phone : IDisposable
 
     internal static T Get<T>(object owner, string field)
     {
-        return (T)owner.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).GetValue(owner);
+        for (var type = owner.GetType(); ; type = type.BaseType)
+        {
+            var info = type.GetField(field, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public);
+            if (info != null)
+                return (T)info.GetValue(owner);
+        }
     }
 
     internal void Frames(int count = 1)
@@ -85,6 +90,15 @@ sealed class Phone : IDisposable
     {
         float ratio = Shared.GetRatio();
         Tap(area.X + (left + width / 2f) * ratio, area.Y + (top + height / 2f) * ratio);
+    }
+
+    // Started and past the tutorial's welcome question ("No", or "Yes" to keep the tutorial on).
+    internal static Phone Started(bool tutorial = false)
+    {
+        var phone = new Phone();
+        phone.Frames(2);
+        phone.TapOn(phone.Menu.mainMenuRect, tutorial ? 12 : 12 + 383, 12 + 168, 300, 60);
+        return phone;
     }
 
     public void Dispose()
