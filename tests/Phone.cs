@@ -50,6 +50,7 @@ sealed class Phone : IDisposable
         {
             AndroidGameActivity.Current = new Game_Android.Activity1();
             Game = new Game_Android.Game1();
+            Game.IsFixedTimeStep = false; // one update a frame, however long the test waits between frames
             Game.RunOneFrame();
         });
     }
@@ -82,6 +83,7 @@ sealed class Phone : IDisposable
             Game.RunOneFrame();
             TouchScreen.Touch(TouchLocationState.Released, new Vector2(x, y));
             Game.RunOneFrame();
+            Game.RunOneFrame(); // a finger is not back on the glass within a frame
         });
     }
 
@@ -99,6 +101,66 @@ sealed class Phone : IDisposable
         phone.Frames(2);
         phone.TapOn(phone.Menu.mainMenuRect, tutorial ? 12 : 12 + 383, 12 + 168, 300, 60);
         return phone;
+    }
+
+    internal string State => Get<object>(Shared, "gameState").ToString();
+    internal Player Player => Shared.player;
+
+    // From the main menu into a level of a screen's grid (CAMP_EP1, WAVES or WALL), through the level start.
+    internal void EnterLevel(Menu.MenuState screen, int level)
+    {
+        var main = Menu.mainMenuRect;
+        if (screen == Menu.MenuState.WAVES)
+            TapOn(main, 258, 18, 178, 106);
+        else if (screen == Menu.MenuState.WALL)
+            TapOn(main, 461, 128, 178, 106);
+        else
+        {
+            TapOn(main, 28, 113, 204, 122);
+            TapOn(Menu.epMenuRect, 223, 107, 144, 109);
+        }
+        float tile = Menu.epMenuRect.Width / 10f;
+        Tap(Menu.levelsLeft + (level % 5) * tile * 1.2f + tile / 2, Menu.levelsTop + (level / 5) * tile * 1.2f + tile / 2);
+        Frames(45);
+    }
+
+    internal float TileSize => Get<float>(Level, "tileWidthMulRatio");
+
+    internal void PlaceAt(int tileX, int tileY)
+    {
+        OnUiThread(() => Player.SetPos((tileX + 0.5f) * TileSize, (tileY + 0.5f) * TileSize));
+    }
+
+    internal (int, int) PlayerTile => ((int)(Player.x / TileSize), (int)(Player.y / TileSize));
+
+    // A thumb held on the left half (moving), pushed fully in a direction for some frames, or until the player is on a tile.
+    internal void Walk(int dx, int dy, int frames, (int, int)? untilTile = null) => Thumb(new Vector2(200, 300), dx, dy, frames, untilTile);
+
+    // A thumb held on the right half: aiming and shooting.
+    internal void Aim(int dx, int dy, int frames) => Thumb(new Vector2(600, 300), dx, dy, frames, null);
+
+    void Thumb(Vector2 from, int dx, int dy, int frames, (int, int)? untilTile)
+    {
+        OnUiThread(() =>
+        {
+            var to = from + new Vector2(dx, dy) * 60;
+            TouchScreen.Touch(TouchLocationState.Pressed, from);
+            Game.RunOneFrame();
+            for (int i = 0; i < frames && PlayerTile != untilTile; i++)
+            {
+                TouchScreen.Touch(TouchLocationState.Moved, to);
+                Game.RunOneFrame();
+            }
+            TouchScreen.Touch(TouchLocationState.Released, to);
+            Game.RunOneFrame();
+            Game.RunOneFrame();
+        });
+    }
+
+    // Runs frames until a condition holds, at most a number of them.
+    internal void FramesUntil(Func<bool> condition, int most)
+    {
+        OnUiThread(() => { for (int i = 0; i < most && !condition(); i++) Game.RunOneFrame(); });
     }
 
     public void Dispose()

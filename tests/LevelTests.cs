@@ -1,0 +1,157 @@
+using Microsoft.Xna.Framework;
+using static LevelMgr;
+
+// Issue 4: campaign episode 1 level 1 (src/Content/ep1/level1.png) played through the game's own classes.
+public class LevelTests
+{
+    static Phone InLevel(bool tutorial = false)
+    {
+        var phone = Phone.Started(tutorial);
+        phone.EnterLevel(Menu.MenuState.CAMP_EP1, 0);
+        Assert.Equal("LEVEL", phone.State);
+        return phone;
+    }
+
+    static MapTile Tile(Phone phone, int x, int y) => phone.Level.GetTile(x, y);
+
+    [Fact]
+    public void LevelStartsAtTheStartAndTheLeftThumbMovesThePlayer()
+    {
+        using var phone = InLevel();
+        Assert.True(phone.Shared.IsInGame());
+        Assert.Equal((3, 3), phone.PlayerTile);
+        float x = phone.Player.x;
+        phone.Walk(1, 0, 30);
+        Assert.True(phone.Player.x > x + phone.TileSize / 2);
+    }
+
+    [Fact]
+    public void BoughtPistolIsInTheWeaponGridAndFires()
+    {
+        using var phone = Phone.Started();
+        DB.ArmoryBuy("Pistol");
+        phone.EnterLevel(Menu.MenuState.CAMP_EP1, 0);
+        var weapons = phone.Player.weaponManager;
+        var icon = Phone.Get<Rectangle>(weapons, "iconRect");
+        phone.Tap(icon.Center.X, icon.Center.Y); // opens the grid
+        var pistol = Phone.Get<WeaponCollection>(weapons, "pistol").icon.CheckRect;
+        phone.Tap(pistol.Center.X, pistol.Center.Y);
+        Assert.IsType<Pistol>(Phone.Get<WeaponCollection>(weapons, "currentWeapon").weapon);
+        int ammo = weapons.GetAmmo();
+        phone.Tap(600, 300); // a tap on the right half shoots
+        phone.Frames(2);
+        Assert.Equal(ammo - 1, weapons.GetAmmo());
+    }
+
+    [Fact]
+    public void ReachingTheExitSavesProgressAndCredits()
+    {
+        using var phone = InLevel();
+        phone.PlaceAt(26, 17);
+        phone.Walk(1, 0, 60);
+        Assert.Equal("MENU", phone.State);
+        Assert.Equal((true, false, false), phone.Level.GetLevelProgress(0, 0));
+        Assert.Equal(100, DB.GetCredits());
+        Assert.Equal(100, phone.Level.Credits);
+        Assert.True(DB.GetTutorialHasCompletedLevel());
+    }
+
+    [Fact]
+    public void ExitWithAllCrystalsFlagsThemUnlessACheatIsOn()
+    {
+        foreach (bool cheat in new[] { false, true })
+        {
+            using var phone = Phone.Started();
+            if (cheat)
+            {
+                Android.BillingClient.Api.BillingClient.RecordPurchase("tweak_pack");
+                ShopTests.OpenShop(phone);
+                Phone.Get<BillingSupport>(phone.Game, "billingSupport").ClearOrConsumeAllPurchases();
+                phone.TapOn(phone.Menu.armoryMenu.DstRect, 20, 56, 162, 104);
+                phone.TapOn(phone.Menu.armoryMenu.DstRect, 626, 113, 202, 122);
+                phone.TapOn(phone.Menu.armoryMenu.DstRect, 232, 10, 254, 51); // endless health
+                Assert.True(DB.TweakEndlessHealth);
+                phone.TapOn(phone.Menu.armoryMenu.DstRect, 20, 56, 162, 104);
+                phone.TapOn(phone.Menu.armoryMenu.DstRect, 20, 56, 162, 104);
+            }
+            int credits = DB.GetCredits();
+            phone.EnterLevel(Menu.MenuState.CAMP_EP1, 0);
+            for (int x = 0; x < phone.Level.Width; x++)
+                for (int y = 0; y < phone.Level.Height; y++)
+                    if (Tile(phone, x, y) is MapTile tile)
+                        tile.hasCrystal = false;
+            phone.PlaceAt(26, 17);
+            phone.Walk(1, 0, 60);
+            Assert.Equal("MENU", phone.State);
+            Assert.Equal((true, false, !cheat), phone.Level.GetLevelProgress(0, 0));
+            Assert.Equal(credits + (cheat ? 100 : 180), DB.GetCredits());
+        }
+    }
+
+    [Fact]
+    public void KeysOpenOnlyTheDoorsOfTheirColour()
+    {
+        using var phone = InLevel();
+        phone.PlaceAt(12, 10);
+        phone.Walk(-1, 0, 40); // yellow door, no key
+        Assert.Equal(12, phone.PlayerTile.Item1);
+
+        phone.PlaceAt(13, 14);
+        phone.Walk(0, 1, 25); // the yellow key
+        Assert.Equal(MapTileTile.FLOOR, Tile(phone, 13, 15).tile);
+
+        phone.PlaceAt(12, 17);
+        phone.Walk(-1, 0, 40); // red door: still shut
+        Assert.Equal(12, phone.PlayerTile.Item1);
+        Assert.Equal(MapTileType.DOOR_RED, Tile(phone, 11, 17).type);
+
+        phone.PlaceAt(12, 10);
+        phone.Walk(-1, 0, 60); // yellow door opens
+        Assert.NotEqual(MapTileType.DOOR_YELLOW, Tile(phone, 11, 10).type);
+        Assert.True(phone.PlayerTile.Item1 <= 11);
+    }
+
+    [Fact]
+    public void TeleportTakesThePlayerToItsPartner()
+    {
+        using var phone = InLevel();
+        phone.PlaceAt(4, 5);
+        phone.Walk(1, 0, 30);
+        var (x, y) = phone.PlayerTile;
+        Assert.InRange(x, 12, 14);
+        Assert.InRange(y, 18, 20);
+    }
+
+    [Fact]
+    public void TriggersChangeTheirTargets()
+    {
+        using var phone = InLevel();
+        Assert.Equal(MapTileTile.WALL, Tile(phone, 11, 5).tile);
+        Assert.Equal(MapTileTile.WALL, Tile(phone, 13, 6).tile);
+        phone.PlaceAt(9, 3);
+        phone.Walk(1, 0, 40, (10, 3)); // onto 1A: the once targets change
+        Assert.Equal(MapTileTile.FLOOR, Tile(phone, 11, 5).tile);
+        Assert.Equal(MapTileTile.WALL, Tile(phone, 1, 6).tile);
+        Assert.Equal(MapTileTile.WALL, Tile(phone, 13, 6).tile);
+        phone.Walk(1, 0, 40, (11, 3)); // 1A to 1B: the toggles switch
+        Assert.Equal(MapTileTile.FLOOR, Tile(phone, 13, 6).tile);
+        Assert.Equal(MapTileTile.WALL, Tile(phone, 7, 5).tile);
+        phone.Walk(-1, 0, 40, (10, 3)); // back to 1A: and back
+        Assert.Equal(MapTileTile.WALL, Tile(phone, 13, 6).tile);
+        Assert.Equal(MapTileTile.FLOOR, Tile(phone, 7, 5).tile);
+    }
+
+    [Fact]
+    public void LavaKillsAndATapAfterGameOverReturnsToTheMenu()
+    {
+        using var phone = InLevel();
+        phone.PlaceAt(22, 10);
+        phone.Walk(1, 0, 60);
+        Assert.False(phone.Player.IsAlive);
+        phone.Frames(200);
+        Assert.True(phone.Player.IsOneTapExit);
+        phone.Tap(400, 240);
+        phone.Frames(1);
+        Assert.Equal("MENU", phone.State);
+    }
+}
