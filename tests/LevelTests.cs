@@ -154,4 +154,52 @@ public class LevelTests
         phone.Frames(1);
         Assert.Equal("MENU", phone.State);
     }
+
+    [Fact]
+    public void PickupsRestoreHealthAndAmmoAndCrystalsAreCounted()
+    {
+        using var phone = Phone.Started();
+        DB.ArmoryBuy("Pistol");
+        phone.EnterLevel(Menu.MenuState.CAMP_EP1, 0);
+        var weapons = phone.Player.weaponManager;
+        var icon = Phone.Get<Rectangle>(weapons, "iconRect");
+        phone.Tap(icon.Center.X, icon.Center.Y);
+        var pistol = Phone.Get<WeaponCollection>(weapons, "pistol").icon.CheckRect;
+        phone.Tap(pistol.Center.X, pistol.Center.Y);
+        for (int i = 0; i < 3; i++)
+            phone.Tap(600, 300);
+        int ammo = weapons.GetAmmo();
+        phone.PlaceAt(6, 1);
+        phone.Walk(1, 0, 40, (7, 1)); // pistol ammo
+        phone.Frames(2);
+        Assert.True(weapons.GetAmmo() > ammo);
+
+        Phone.OnUiThread(() => phone.Player.Hit(30, false));
+        int health = phone.Player.health;
+        int crystals = Phone.Get<int>(phone.Level, "numCrystals");
+        phone.PlaceAt(5, 1);
+        phone.Walk(-1, 0, 120, (1, 1)); // over a crystal to the health
+        phone.Frames(2);
+        Assert.True(phone.Player.health > health);
+        Assert.Equal(crystals - 1, Phone.Get<int>(phone.Level, "numCrystals"));
+    }
+
+    [Fact]
+    public void SlimeSpreadingUnderThePlayerKills()
+    {
+        using var phone = InLevel();
+        phone.PlaceAt(2, 2);
+        for (int x = 1; x <= 3; x++)
+            for (int y = 1; y <= 3; y++)
+                if (x != 2 || y != 2)
+                {
+                    var tile = Tile(phone, x, y);
+                    tile.underTile = tile.tile;
+                    tile.tile = MapTileTile.SLIME4;
+                    tile.tileHealth = 50;
+                }
+        phone.FramesUntil(() => !phone.Player.IsAlive, 20000);
+        Assert.False(phone.Player.IsAlive);
+        Assert.True(Phone.Get<bool>(phone.Player, "isSlimeDying"));
+    }
 }
