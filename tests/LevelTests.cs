@@ -202,4 +202,40 @@ public class LevelTests
         Assert.False(phone.Player.IsAlive);
         Assert.True(Phone.Get<bool>(phone.Player, "isSlimeDying"));
     }
+
+    [Fact]
+    public void TheToolDigsDirtAndPushesStonesAndShotsBlowUpBarrels()
+    {
+        using var phone = Phone.Started();
+        DB.ArmoryBuy("Knife");
+        DB.ArmoryBuy("Tool");
+        DB.ArmoryBuy("Pistol");
+        phone.EnterLevel(Menu.MenuState.CAMP_EP1, 0);
+        Phone.OnUiThread(() => phone.Level.enemies.OfType<Enemy>().ToList().ForEach(e => e.Hit(100000, false))); // a quiet room
+        var weapons = phone.Player.weaponManager;
+        void Pick(string name)
+        {
+            var icon = Phone.Get<Rectangle>(weapons, "iconRect");
+            phone.Tap(icon.Center.X, icon.Center.Y);
+            var rect = Phone.Get<WeaponCollection>(weapons, name).icon.CheckRect;
+            phone.Tap(rect.Center.X, rect.Center.Y);
+        }
+        Pick("tool");
+        phone.PlaceAt(7, 10);
+        phone.Aim(-1, 0, 100);
+        Assert.Equal(MapTileTile.FLOOR, Tile(phone, 6, 10).tile);
+
+        phone.PlaceAt(5, 10);
+        phone.Walk(0, 1, 30, (5, 11));
+        phone.Aim(-1, 0, 100);
+        Assert.Equal(MapTileTile.FLOOR, Tile(phone, 4, 11).tile);
+        Assert.Equal(MapTileTile.STONE, Tile(phone, 3, 11).tile);
+
+        Pick("pistol");
+        phone.PlaceAt(10, 12);
+        phone.Walk(-1, 0, 30, (9, 12));
+        for (int i = 0; i < 60 && Tile(phone, 7, 12).tile == MapTileTile.BARREL; i++)
+            phone.Tap(600, 300);
+        Assert.Equal(MapTileTile.FLOOR, Tile(phone, 7, 12).tile);
+    }
 }
