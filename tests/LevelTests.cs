@@ -32,10 +32,7 @@ public class LevelTests
         DB.ArmoryBuy("Pistol");
         phone.EnterLevel(Menu.MenuState.CAMP_EP1, 0);
         var weapons = phone.Player.weaponManager;
-        var icon = Phone.Get<Rectangle>(weapons, "iconRect");
-        phone.Tap(icon.Center.X, icon.Center.Y); // opens the grid
-        var pistol = Phone.Get<WeaponCollection>(weapons, "pistol").icon.CheckRect;
-        phone.Tap(pistol.Center.X, pistol.Center.Y);
+        phone.PickWeapon("pistol");
         Assert.IsType<Pistol>(Phone.Get<WeaponCollection>(weapons, "currentWeapon").weapon);
         int ammo = weapons.GetAmmo();
         phone.Tap(600, 300); // a tap on the right half shoots
@@ -162,10 +159,7 @@ public class LevelTests
         DB.ArmoryBuy("Pistol");
         phone.EnterLevel(Menu.MenuState.CAMP_EP1, 0);
         var weapons = phone.Player.weaponManager;
-        var icon = Phone.Get<Rectangle>(weapons, "iconRect");
-        phone.Tap(icon.Center.X, icon.Center.Y);
-        var pistol = Phone.Get<WeaponCollection>(weapons, "pistol").icon.CheckRect;
-        phone.Tap(pistol.Center.X, pistol.Center.Y);
+        phone.PickWeapon("pistol");
         for (int i = 0; i < 3; i++)
             phone.Tap(600, 300);
         int ammo = weapons.GetAmmo();
@@ -212,15 +206,7 @@ public class LevelTests
         DB.ArmoryBuy("Pistol");
         phone.EnterLevel(Menu.MenuState.CAMP_EP1, 0);
         Phone.OnUiThread(() => phone.Level.enemies.OfType<Enemy>().ToList().ForEach(e => e.Hit(100000, false))); // a quiet room
-        var weapons = phone.Player.weaponManager;
-        void Pick(string name)
-        {
-            var icon = Phone.Get<Rectangle>(weapons, "iconRect");
-            phone.Tap(icon.Center.X, icon.Center.Y);
-            var rect = Phone.Get<WeaponCollection>(weapons, name).icon.CheckRect;
-            phone.Tap(rect.Center.X, rect.Center.Y);
-        }
-        Pick("tool");
+        phone.PickWeapon("tool");
         phone.PlaceAt(7, 10);
         phone.Aim(-1, 0, 100);
         Assert.Equal(MapTileTile.FLOOR, Tile(phone, 6, 10).tile);
@@ -231,7 +217,7 @@ public class LevelTests
         Assert.Equal(MapTileTile.FLOOR, Tile(phone, 4, 11).tile);
         Assert.Equal(MapTileTile.STONE, Tile(phone, 3, 11).tile);
 
-        Pick("pistol");
+        phone.PickWeapon("pistol");
         phone.PlaceAt(10, 12);
         phone.Walk(-1, 0, 30, (9, 12));
         for (int i = 0; i < 60 && Tile(phone, 7, 12).tile == MapTileTile.BARREL; i++)

@@ -62,12 +62,8 @@ public class ModeTests
         DB.ArmoryBuy("Knife");
         DB.ArmoryBuy("Tool");
         phone.EnterLevel(Menu.MenuState.WALL, 0);
-        var weapons = phone.Player.weaponManager;
-        var icon = Phone.Get<Rectangle>(weapons, "iconRect");
-        phone.Tap(icon.Center.X, icon.Center.Y);
-        var tool = Phone.Get<WeaponCollection>(weapons, "tool").icon.CheckRect;
-        phone.Tap(tool.Center.X, tool.Center.Y);
-        Assert.IsType<Tool>(Phone.Get<WeaponCollection>(weapons, "currentWeapon").weapon);
+        phone.PickWeapon("tool");
+        Assert.IsType<Tool>(Phone.Get<WeaponCollection>(phone.Player.weaponManager, "currentWeapon").weapon);
 
         var wall = phone.Level.GetTile(4, 5); // below a wall: no enemy stands on it
         wall.tileHealth = 2500;

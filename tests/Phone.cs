@@ -124,6 +124,16 @@ sealed class Phone : IDisposable
         Frames(45);
     }
 
+    // Opens the in-level weapon grid (top-right icon) and taps a weapon in it.
+    internal void PickWeapon(string name)
+    {
+        var weapons = Player.weaponManager;
+        var icon = Get<Rectangle>(weapons, "iconRect");
+        Tap(icon.Center.X, icon.Center.Y);
+        var rect = Get<WeaponCollection>(weapons, name).icon.CheckRect;
+        Tap(rect.Center.X, rect.Center.Y);
+    }
+
     internal float TileSize => Get<float>(Level, "tileWidthMulRatio");
 
     internal void PlaceAt(int tileX, int tileY)
