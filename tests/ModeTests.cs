@@ -129,5 +129,12 @@ public class ModeTests
         phone.PlaceAt(13, 8);
         phone.Walk(0, 1, 3);
         Assert.Equal("PUNCH", Step());
+
+        phone.PlaceAt(26, 17);
+        phone.Walk(1, 0, 60); // the exit: back on the menu, "good job"
+        phone.Frames(2);
+        Assert.Equal("MENU", phone.State);
+        Assert.True(Phone.Get<bool>(tutorial, "hasCompletedLevel"));
+        Assert.False(Phone.Get<bool>(tutorial, "lastHasCompletedLevel"));
     }
 }
