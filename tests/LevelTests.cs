@@ -12,6 +12,16 @@ public class LevelTests
         return phone;
     }
 
+    // In the level with a bought pistol picked from the weapon grid.
+    static Phone InLevelWithPistol()
+    {
+        var phone = Phone.Started();
+        DB.ArmoryBuy("Pistol");
+        phone.EnterLevel(Menu.MenuState.CAMP_EP1, 0);
+        phone.PickWeapon("pistol");
+        return phone;
+    }
+
     static MapTile Tile(Phone phone, int x, int y) => phone.Level.GetTile(x, y);
 
     [Fact]
@@ -28,11 +38,8 @@ public class LevelTests
     [Fact]
     public void BoughtPistolIsInTheWeaponGridAndFires()
     {
-        using var phone = Phone.Started();
-        DB.ArmoryBuy("Pistol");
-        phone.EnterLevel(Menu.MenuState.CAMP_EP1, 0);
+        using var phone = InLevelWithPistol();
         var weapons = phone.Player.weaponManager;
-        phone.PickWeapon("pistol");
         Assert.IsType<Pistol>(Phone.Get<WeaponCollection>(weapons, "currentWeapon").weapon);
         int ammo = weapons.GetAmmo();
         phone.Tap(600, 300); // a tap on the right half shoots
@@ -155,11 +162,8 @@ public class LevelTests
     [Fact]
     public void PickupsRestoreHealthAndAmmoAndCrystalsAreCounted()
     {
-        using var phone = Phone.Started();
-        DB.ArmoryBuy("Pistol");
-        phone.EnterLevel(Menu.MenuState.CAMP_EP1, 0);
+        using var phone = InLevelWithPistol();
         var weapons = phone.Player.weaponManager;
-        phone.PickWeapon("pistol");
         for (int i = 0; i < 3; i++)
             phone.Tap(600, 300);
         int ammo = weapons.GetAmmo();
