@@ -495,7 +495,7 @@ class LevelMgr
         iconEnemies = Sprite.CreateNew("ui/icon_enemies", false);
         numEnemiesX = screenWidth / 2 - Numbers.Width * 15;
         numEnemiesY = (int) (screenHeight - Numbers.Height * 1.5f);
-        iconEnemies.SetPos((int) (numEnemiesX - iconCrystals.Width - 0.5 * Numbers.Width), numEnemiesY);
+        iconEnemies.SetPos((int) (numEnemiesX - iconEnemies.Width - 0.5 * Numbers.Width), numEnemiesY);
 
         // Circle
         this.circle = Sprite.CreateNew("player/circle");
@@ -2231,6 +2231,14 @@ class LevelMgr
                 {
                     RecalculateEdges(mapTile, i, j);
                 }
+            }
+        }
+        // Again, for the floor parts that later tiles cleared
+        for (int i = 0; i < this.map.width; i++ )
+        {
+            for( int j = 0; j < this.map.height; j++)
+            {
+                FixEdgeForTile(i, j);
             }
         }
 

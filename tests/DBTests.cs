@@ -20,6 +20,14 @@ public class DBTests
     }
 
     [Fact]
+    public void TheFirstCompletedLevelKeepsTheTutorialOn()
+    {
+        DB.SetTutorialHasCompletedLevel();
+        Assert.True(DB.GetTutorialUse());
+        Assert.True(DB.GetTutorialHasCompletedLevel());
+    }
+
+    [Fact]
     public void SfxSettingsDefaultOnAndAreSaved()
     {
         Assert.Equal((true, true, true), DB.GetSfx());

@@ -116,6 +116,35 @@ public class LevelTests
     }
 
     [Fact]
+    public void ACollisionTestFindsAnOverlapOfAnyHitCircle()
+    {
+        Character.SetRatio(1);
+        var mover = new Character { hitList = new HitCircle[1] };
+        mover.hitList[0].radius = 10;
+        var other = new Character { x = 15, hitList = new HitCircle[2] };
+        other.hitList[0].radius = 10; // overlaps the mover
+        other.hitList[1].radius = 10;
+        other.hitList[1].dist = 100; // far off
+        Assert.True(mover.TestCollide(other, 0, 0, null, true));
+    }
+
+    [Fact]
+    public void AShellFromThePoolStartsOnItsFirstFrameUnturned()
+    {
+        using var phone = InLevel();
+        var shells = Phone.Get<Shells>(phone.Player.weaponManager, "shells");
+        var list = Phone.Get<List<Shell>>(shells, "shells");
+        Phone.OnUiThread(() => shells.Add(AmmoType.AmmoDynamite, 0, 0, 0));
+        var dynamite = list[0];
+        phone.FramesUntil(() => list.Count == 0, 200); // blinks, then blows up
+        Assert.Equal(3, dynamite.spriteNum);
+        Phone.OnUiThread(() => shells.Add(AmmoType.AmmoPistol, 0, 0, 0));
+        Assert.Same(dynamite, list[0]);
+        Assert.Equal(0, dynamite.spriteNum);
+        Assert.Equal(0f, dynamite.a);
+    }
+
+    [Fact]
     public void TeleportTakesThePlayerToItsPartner()
     {
         using var phone = InLevel();

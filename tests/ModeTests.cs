@@ -43,6 +43,13 @@ public class ModeTests
         phone.Frames(1);
         Assert.InRange(enemy.y, 2 * phone.TileSize, 3 * phone.TileSize); // two tiles above a spawner (row 4)
 
+        var wall = Phone.Get<WallMgr>(phone.Level, "wallMgr");
+        phone.FramesUntil(() => Phone.Get<int>(wall, "numEnemies") >= 3, 5000); // counted at a scoring check
+        int before = Phone.Get<int>(wall, "currentScore");
+        Phone.OnUiThread(() => Enemies(phone).ForEach(e => e.Hit(100000, false)));
+        phone.Frames(14); // one scoring check: 50 a kill
+        Assert.True(Phone.Get<int>(wall, "currentScore") - before >= 100);
+
         var barrier = Enumerable.Range(1, 11).Select(x => phone.Level.GetTile(x, 5)).ToList();
         Assert.All(barrier, t => Assert.Equal(MapTileTile.WALL_WALL4, t.tile));
         barrier.ForEach(t => t.tileHealth = 30); // worn down to the last bites

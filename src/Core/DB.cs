@@ -492,7 +492,7 @@ public class DB
         }
         else
         {
-            item = new TutorialItem() { HasCompletedLevel = true,
+            item = new TutorialItem() { Use = true, HasCompletedLevel = true,
                 HasBoughtPistol = false, HasUsedPistol = false };
             col.Insert(item);
         }
@@ -514,7 +514,7 @@ public class DB
         }
         else
         {
-            item = new TutorialItem() { HasCompletedLevel = false,
+            item = new TutorialItem() { Use = true, HasCompletedLevel = false,
                 HasBoughtPistol = true, HasUsedPistol = false };
             col.Insert(item);
         }
@@ -536,7 +536,7 @@ public class DB
         }
         else
         {
-            item = new TutorialItem() { HasCompletedLevel = false,
+            item = new TutorialItem() { Use = true, HasCompletedLevel = false,
                 HasBoughtPistol = true, HasUsedPistol = true };
             col.Insert(item);
         }

@@ -81,9 +81,9 @@ public class Character
                     r2 -= ratio * 2;
                 }
                 isColl = (Math.Sqrt(Math.Pow(x1 - x2, 2) + Math.Pow(y1 - y2, 2)) < r1 + r2);
-                if (isColl && !isOnlyTest)
+                if (isColl)
                 {
-                    if (isPlayer)
+                    if (isPlayer || isOnlyTest)
                     {
                         break;
                     }

@@ -109,6 +109,8 @@ internal class Shells
         {
             s = shellsPool.First();
             s.willDelete = false;
+            s.spriteNum = 0;
+            s.a = 0;
             fromPool = true;
         }
         else
@@ -158,8 +160,8 @@ internal class Shells
                 s.ttl = 140;
                 break;
             case AmmoType.AmmoMine:
-                s.dx = (float)(Math.Cos(angle) + rand.NextDouble() * ratio);
-                s.dy = (float)(Math.Sin(angle) + rand.NextDouble() * ratio);
+                s.dx = (float)((Math.Cos(angle) + rand.NextDouble()) * ratio);
+                s.dy = (float)((Math.Sin(angle) + rand.NextDouble()) * ratio);
                 s.a = (float)(rand.NextDouble() * Math.PI * 2d);
                 s.da = (float)(rand.NextDouble() * 0.1d);
                 s.ttl = 400*6;

@@ -161,7 +161,7 @@ public class WallMgr
 
 	internal void KillEnemy(int num)
     {
-		currentScore += 50;
+		currentScore += num * 50;
 	}
 
 	internal void Update(LevelMgr levelMgr, Player player)

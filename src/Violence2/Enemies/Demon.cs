@@ -418,7 +418,7 @@ class Demon : Enemy
 			{
 				// Change direction sometimes or when fleeing starts
 				if (movementCounter <= 0
-				    || fleeCounter == 0)
+				    || fleeCounter == 30)
 				{
 					targetAngle = (float)(rand.NextDouble() * 2 * Math.PI);
 

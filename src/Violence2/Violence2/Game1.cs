@@ -276,6 +276,7 @@ namespace Game_Shared
 
 					}
 
+					shots.Clear();
 					ValueTuple<float, float> playerPos = levelMgr.InitLevel(gameCurrentEpisode, gameCurrentLevel, player, gd);
 					player.Init();
 					player.SetPos(playerPos.Item1, playerPos.Item2, false);

@@ -321,7 +321,7 @@ internal class Fireballs
 					fireball.x += fireball.dx;
 					fireball.y += fireball.dy;
 				}
-				fireball.range -= fireball.speed;
+				fireball.range -= fireball.speed * ratio;
 				if (fireball.range < 0) {
 					fireball.willDelete = true;
 

@@ -357,6 +357,8 @@ class Tutorial
 						if (s > 1)
 						{
 							step = TutorialStep.EXIT1;
+							counter = 0;
+							s = 0;
 						}
 					}
 					else

@@ -151,6 +151,11 @@ internal class Shots
 
     }
 
+    internal void Clear()
+    {
+        shots.Clear();
+    }
+
 
 
 
