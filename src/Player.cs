@@ -103,14 +103,14 @@ public class Player : Character
         hurtScreen.SetPos(0f, 0f);
 
         body = Sprite.CreateNew("player/body", false);
-        body.SetPreRotation(MyMathHelper.PI / 2d);
+        body.SetPreRotation(Math.PI / 2d);
         origin = new Vector2(body.Height / 2f, body.Height / 2f);
 
         helmet = Sprite.CreateNew("player/helmet", false);
-        helmet.SetPreRotation(MyMathHelper.PI / 2d);
+        helmet.SetPreRotation(Math.PI / 2d);
 
         foot = Sprite.CreateNew("player/foot", false);
-        foot.SetPreRotation(MyMathHelper.PI / 2d);
+        foot.SetPreRotation(Math.PI / 2d);
 
         circle = Sprite.CreateNew("player/circle", false);
 
@@ -347,7 +347,7 @@ public class Player : Character
 
                     dieAngle = (float)(rand.NextDouble() / 3d) * (rand.Next(0, 2) == 0 ? -1f : 1f);
 
-                    float headAngle = hitAngle == 0f ? (float)(rand.NextDouble() * MyMathHelper.PI * 2d) : (float)(hitAngle - 0.2 + rand.NextDouble() * 0.4);
+                    float headAngle = hitAngle == 0f ? (float)(rand.NextDouble() * Math.PI * 2d) : (float)(hitAngle - 0.2 + rand.NextDouble() * 0.4);
 
                     headX = x;
                     headY = y;
@@ -377,10 +377,10 @@ public class Player : Character
 
 
 
-                    footAngle = (float)(rand.NextDouble() * MyMathHelper.PI * 2d);
+                    footAngle = (float)(rand.NextDouble() * Math.PI * 2d);
                     footOffset = 0.5f + (float)(rand.NextDouble() * v);
 
-                    armAngle = (float)(rand.NextDouble() * MyMathHelper.PI * 2d);
+                    armAngle = (float)(rand.NextDouble() * Math.PI * 2d);
                     armOffset = 0.5f + (float)(rand.NextDouble() * v);
 
                 }
@@ -653,14 +653,14 @@ public class Player : Character
             if (DB.TweakGoreLevel >= 2)
             {
                 foot.Draw(spriteBatch,
-                  xPos + (float)(12f * ratio * Math.Cos(angle - MyMathHelper.PI / 2d + footAngle) +
+                  xPos + (float)(12f * ratio * Math.Cos(angle - Math.PI / 2d + footAngle) +
                   (Math.Cos(angle + footAngle) * leftFootFactor * ratio)) + footOffset,
-                  yPos + (float)(12f * ratio * Math.Sin(angle - MyMathHelper.PI / 2d + footAngle) +
+                  yPos + (float)(12f * ratio * Math.Sin(angle - Math.PI / 2d + footAngle) +
                     (Math.Sin(angle + footAngle) * leftFootFactor * ratio)) + footOffset, angle + footAngle);
                 foot.Draw(spriteBatch,
-                    xPos + (float)(12f * ratio * Math.Cos(angle + MyMathHelper.PI / 2d + footAngle) +
+                    xPos + (float)(12f * ratio * Math.Cos(angle + Math.PI / 2d + footAngle) +
                     (Math.Cos(angle + footAngle) * rightFootFactor * ratio)) + footOffset,
-                    yPos + (float)(12f * ratio * Math.Sin(angle + MyMathHelper.PI / 2d + footAngle) +
+                    yPos + (float)(12f * ratio * Math.Sin(angle + Math.PI / 2d + footAngle) +
                     (Math.Sin(angle + footAngle) * rightFootFactor * ratio)) + footOffset, angle + footAngle);
 
                 weaponManager.DrawArms(spriteBatch, xPos, yPos, angle + armAngle);
@@ -670,14 +670,14 @@ public class Player : Character
             }
             else {
                 foot.Draw(spriteBatch,
-                  xPos + (float)(12f * ratio * Math.Cos(angle - MyMathHelper.PI / 2d) +
+                  xPos + (float)(12f * ratio * Math.Cos(angle - Math.PI / 2d) +
                   (Math.Cos(angle) * leftFootFactor * ratio)),
-                  yPos + (float)(12f * ratio * Math.Sin(angle - MyMathHelper.PI / 2d) +
+                  yPos + (float)(12f * ratio * Math.Sin(angle - Math.PI / 2d) +
                     (Math.Sin(angle) * leftFootFactor * ratio )), angle);
                 foot.Draw(spriteBatch,
-                    xPos + (float)(12f * ratio * Math.Cos(angle + MyMathHelper.PI / 2d) +
+                    xPos + (float)(12f * ratio * Math.Cos(angle + Math.PI / 2d) +
                     (Math.Cos(angle) * rightFootFactor * ratio)),
-                    yPos + (float)(12f * ratio * Math.Sin(angle + MyMathHelper.PI / 2d) +
+                    yPos + (float)(12f * ratio * Math.Sin(angle + Math.PI / 2d) +
                     (Math.Sin(angle) * rightFootFactor * ratio) ), angle);
 
                 weaponManager.DrawArms(spriteBatch, xPos, yPos, angle + rightFootFactor / 100f);
@@ -689,14 +689,14 @@ public class Player : Character
         else
         {
             foot.Draw(spriteBatch,
-               xPos + (float)(12f * ratio * Math.Cos(angle - MyMathHelper.PI / 2d) +
+               xPos + (float)(12f * ratio * Math.Cos(angle - Math.PI / 2d) +
                (Math.Cos(angle) * leftFootFactor * ratio)),
-               yPos + (float)(12f * ratio * Math.Sin(angle - MyMathHelper.PI / 2d) +
+               yPos + (float)(12f * ratio * Math.Sin(angle - Math.PI / 2d) +
                  (Math.Sin(angle) * leftFootFactor * ratio)), angle);
             foot.Draw(spriteBatch,
-                xPos + (float)(12f * ratio * Math.Cos(angle + MyMathHelper.PI / 2d) +
+                xPos + (float)(12f * ratio * Math.Cos(angle + Math.PI / 2d) +
                 (Math.Cos(angle) * rightFootFactor * ratio)),
-                yPos + (float)(12f * ratio * Math.Sin(angle + MyMathHelper.PI / 2d) +
+                yPos + (float)(12f * ratio * Math.Sin(angle + Math.PI / 2d) +
                 (Math.Sin(angle) * rightFootFactor * ratio)), angle);
 
             weaponManager.DrawArms(spriteBatch, xPos, yPos, angle + rightFootFactor / 100f);

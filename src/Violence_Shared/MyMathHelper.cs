@@ -1,4 +1,0 @@
-internal class MyMathHelper
-{
-	internal const double PI = System.Math.PI;
-}
