@@ -403,7 +403,7 @@ class LevelMgr
     internal void Load(ContentManager content, int screenWidth, int screenHeight,  float ratio, GraphicsDevice gd)
     {
         int ep;
-        int i, j;
+        int i;
 
         this.screenWidth = screenWidth;
         this.screenHeight = screenHeight;
@@ -421,15 +421,15 @@ class LevelMgr
         {
             episodes[epIdx] = new Episode();
             episodes[epIdx].textures = new Texture2D[texNames.Length];
-            for (ep = 0; ep < texNames.Length; ep++)
+            for (int texIdx = 0; texIdx < texNames.Length; texIdx++)
             {
                 try
                 {
-                    episodes[epIdx].textures[ep] = Util.LoadTexture("ep" + (epIdx + 1) + "/" + texNames[ep]);
+                    episodes[epIdx].textures[texIdx] = Util.LoadTexture("ep" + (epIdx + 1) + "/" + texNames[texIdx]);
                 }
                 catch (Exception )
                 {
-                    episodes[epIdx].textures[ep] = Util.LoadTexture("ep" + (epIdx + 1) + "/" + "floor");
+                    episodes[epIdx].textures[texIdx] = Util.LoadTexture("ep" + (epIdx + 1) + "/" + "floor");
                 }
 
             }
@@ -1029,7 +1029,7 @@ class LevelMgr
             if (isMapFirstUnlockedInEpisode || ep == WaveMgr.WAVES_EPISODE - 1 || ep == WallMgr.WALL_EPISODE - 1)
             {
                 episodes[ep].isUnlocked = true;
-                int countCompleted = 0;
+                int countUncompleted = 0;
                 int countCompletedTotal = 0;
                 isMapFirstUnlockedInEpisode = false;
                 for (int map = 0; map < NUM_MAPS; map++)
@@ -1037,7 +1037,7 @@ class LevelMgr
                     if (episodes[ep].maps[map].isFound 
                         && (
                         episodes[ep].maps[map].isCompleted 
-                        || countCompleted < 4
+                        || countUncompleted < 4
                         || ep == WaveMgr.WAVES_EPISODE - 1
                         || ep == WallMgr.WALL_EPISODE - 1
                             )
@@ -1046,7 +1046,7 @@ class LevelMgr
                         episodes[ep].maps[map].isUnlocked = true;
                         if (!episodes[ep].maps[map].isCompleted)
                         {
-                            countCompleted++;
+                            countUncompleted++;
                         }
                         else
                         {
@@ -1079,9 +1079,9 @@ class LevelMgr
         Credits = DB.GetCredits();
     }
 
-    internal (bool, bool, bool) GetLevelProgress(int episode, int v)
+    internal (bool, bool, bool) GetLevelProgress(int episode, int mapNum)
     {
-        Map map = episodes[episode].maps[v];
+        Map map = episodes[episode].maps[mapNum];
         return (map.isCompleted, map.isAllEnemies, map.isAllCrystals);
     }
 
@@ -1735,57 +1735,57 @@ class LevelMgr
                 else if (mapTile.enemyType == MapTileType.ENEMY_DEMON)
                 {
                     this.numEnemies++;
-                    Demon furball = new Demon();
-                    furball.Init(x, y);
-                    enemies.Add(furball);
+                    Demon demon = new Demon();
+                    demon.Init(x, y);
+                    enemies.Add(demon);
                     HideWithAdjacent(x, y, mapTile);
                 }
                 else if (mapTile.enemyType == MapTileType.ENEMY_DEMON_ORANGE)
                 {
                     this.numEnemies++;
-                    DemonOrange furball = new DemonOrange();
-                    furball.Init(x, y);
-                    enemies.Add(furball);
+                    DemonOrange demon = new DemonOrange();
+                    demon.Init(x, y);
+                    enemies.Add(demon);
                     HideWithAdjacent(x, y, mapTile);
                 }
                 else if (mapTile.enemyType == MapTileType.ENEMY_DEMON_RED)
                 {
                     this.numEnemies++;
-                    DemonRed furball = new DemonRed();
-                    furball.Init(x, y);
-                    enemies.Add(furball);
+                    DemonRed demon = new DemonRed();
+                    demon.Init(x, y);
+                    enemies.Add(demon);
                     HideWithAdjacent(x, y, mapTile);
                 }
                 else if (mapTile.enemyType == MapTileType.ENEMY_DEMON_BLACK)
                 {
                     this.numEnemies++;
-                    DemonBlack furball = new DemonBlack();
-                    furball.Init(x, y);
-                    enemies.Add(furball);
+                    DemonBlack demon = new DemonBlack();
+                    demon.Init(x, y);
+                    enemies.Add(demon);
                     HideWithAdjacent(x, y, mapTile);
                 }
                 else if (mapTile.enemyType == MapTileType.ENEMY_BUG)
                 {
                     this.numEnemies++;
-                    Bug furball = new Bug();
-                    furball.Init(x, y);
-                    enemies.Add(furball);
+                    Bug bug = new Bug();
+                    bug.Init(x, y);
+                    enemies.Add(bug);
                     HideWithAdjacent(x, y, mapTile);
                 }
                 else if (mapTile.enemyType == MapTileType.ENEMY_FROG)
                 {
                     this.numEnemies++;
-                    Frog furball = new Frog();
-                    furball.Init(x, y);
-                    enemies.Add(furball);
+                    Frog frog = new Frog();
+                    frog.Init(x, y);
+                    enemies.Add(frog);
                     HideWithAdjacent(x, y, mapTile);
                 }
                 else if (mapTile.enemyType == MapTileType.ENEMY_FROG_RED)
                 {
                     this.numEnemies++;
-                    FrogRed furball = new FrogRed();
-                    furball.Init(x, y);
-                    enemies.Add(furball);
+                    FrogRed frog = new FrogRed();
+                    frog.Init(x, y);
+                    enemies.Add(frog);
                     HideWithAdjacent(x, y, mapTile);
                 }
                 else if (mapTile.enemyType == MapTileType.ENEMY_FLY)
@@ -2084,9 +2084,9 @@ class LevelMgr
 
         if (countAmmo < 2)
         {
-            int xHealth = rand.Next(1, this.map.width);
-            int yHealth = rand.Next(1, this.map.height);
-            mapTile = GetTile(xHealth, yHealth);
+            int xSpawn = rand.Next(1, this.map.width);
+            int ySpawn = rand.Next(1, this.map.height);
+            mapTile = GetTile(xSpawn, ySpawn);
             if (mapTile.tile > MapTileTile.FLOOR_FIRST && 
                 mapTile.tile < MapTileTile.FLOOR_LAST && 
                 mapTile.tile != MapTileTile.FLOOR1 &&
@@ -2122,9 +2122,9 @@ class LevelMgr
 
         if (countCrystals < this.map.width * this.map.height / areaDivisor)
         {
-            int xHealth = rand.Next(1, this.map.width);
-            int yHealth = rand.Next(1, this.map.height);
-            mapTile = GetTile(xHealth, yHealth);
+            int xSpawn = rand.Next(1, this.map.width);
+            int ySpawn = rand.Next(1, this.map.height);
+            mapTile = GetTile(xSpawn, ySpawn);
             if (mapTile.tile > MapTileTile.FLOOR_FIRST &&
                 mapTile.tile < MapTileTile.FLOOR_LAST &&
                 !mapTile.hasCrystal &&
@@ -2491,7 +2491,7 @@ class LevelMgr
                 float centerY = yTile * tileWidthMulRatio + halfTileWidthMulRatio;
                 if (Math.Sqrt(Math.Pow(centerX - caller.x, 2) + Math.Pow(centerY - caller.y, 2)) < tileWidthMulRatio * 0.55f)
                 {
-                    caller.Hit(300, true, 0);
+                    caller.Hit(Character.LAVA_HIT, true, 0);
                 }
             }
         }
@@ -3051,9 +3051,7 @@ class LevelMgr
 
     internal bool IsAllowedAngle(Character caller, float ang)
     {
-        float testAng = ang;
-
-        return IsAllowedXY(caller, caller.x, caller.y, testAng);
+        return IsAllowedXY(caller, caller.x, caller.y, ang);
     }
 
 
@@ -3440,7 +3438,7 @@ class LevelMgr
         bool isAllowed;
         float testX = sh.x + sh.dx;
         float testY = sh.y + sh.dy;
-        double rot2;
+        double rot;
         double newX;
         double newY;
         int xTile;
@@ -3501,9 +3499,9 @@ class LevelMgr
         else if (mapTile.tile == MapTileTile.TELEPORT)
         {
             (int, int) newCoords = GetTeleportTarget(mapTile);
-            rot2 = Math.Atan2(sh.dy, sh.dx);
-            newX = Math.Cos(rot2) * tileWidthMulRatio * 1.1f;
-            newY = Math.Sin(rot2) * tileWidthMulRatio * 1.1f;
+            rot = Math.Atan2(sh.dy, sh.dx);
+            newX = Math.Cos(rot) * tileWidthMulRatio * 1.1f;
+            newY = Math.Sin(rot) * tileWidthMulRatio * 1.1f;
             xTile = (int) (testX / tileWidthMulRatio);
             yTile = (int) (testY / tileWidthMulRatio);
             sh.x += (float) newX + (newCoords.Item1 - xTile) * tileWidthMulRatio;
@@ -3794,7 +3792,7 @@ class LevelMgr
                             mapTile2.tileHealth = 5;
                             if ((int) (player.x / tileWidthMulRatio) == xNew && (int) (player.y / tileWidthMulRatio) == yNew)
                             {
-                                player.Hit(200, true, 0);
+                                player.Hit(Character.SLIME_HIT, true, 0);
                             }
                         }
                     }
@@ -4105,8 +4103,8 @@ class LevelMgr
                         if (IsDrawDebug)
                         {
                             HitCircle[] hitList = e.hitList;
-                            int i = hitList.Length;
-                            for (int j = 0; j < i; j++)
+                            int count = hitList.Length;
+                            for (int j = 0; j < count; j++)
                             {
                                 HitCircle ht = hitList[j];
                                 circle.SetDisplaySize((int) (ht.radius * 2 * ratio), (int) (ht.radius * 2 * ratio));
@@ -4128,8 +4126,8 @@ class LevelMgr
             if (IsDrawDebug)
             {
                 HitCircle[] hitList = player.hitList;
-                int i = hitList.Length;
-                for (int j = 0; j < i; j++)
+                int count = hitList.Length;
+                for (int j = 0; j < count; j++)
                 {
                     HitCircle ht = hitList[j];
                     circle.SetDisplaySize((int) (ht.radius * 2 * ratio), (int) (ht.radius * 2 * ratio));
@@ -4370,8 +4368,8 @@ class LevelMgr
                     if (IsDrawDebug)
                     {
                         HitCircle[] hitList = e.hitList;
-                        int i = hitList.Length;
-                        for (int j = 0; j < i; j++)
+                        int count = hitList.Length;
+                        for (int j = 0; j < count; j++)
                         {
                             HitCircle ht = hitList[j];
                             circle.SetDisplaySize((int) (ht.radius * 2 * ratio), (int) (ht.radius * 2 * ratio));
