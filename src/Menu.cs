@@ -19,7 +19,7 @@ class Menu
     const int LEVEL_COLUMNS = 5;
 
     // results of CheckPauseMenu and of Update's (-2, x)
-    internal const int PAUSE_RESUME = 1, PAUSE_MUSIC_ON = 2, PAUSE_MUSIC_OFF = 3, PAUSE_SOUND_ON = 4, PAUSE_SOUND_OFF = 5, PAUSE_QUIT = 6;
+    internal const int PAUSE_RESUME = 1, PAUSE_MUSIC_ON = 2, PAUSE_MUSIC_OFF = 3, PAUSE_VIBRATE_ON = 4, PAUSE_VIBRATE_OFF = 5, PAUSE_QUIT = 6;
     internal const int MAIN_MENU_FACEBOOK = -2, MAIN_MENU_RESET = -3;
 
     Texture2D v2Texture, yearTexture, evmevikTexture, levelTextTexture;
@@ -447,7 +447,7 @@ class Menu
                             levelMenuRect.Height = (int)levelTileWidth;
 
                             int levelIndex = y * LEVEL_COLUMNS + x;
-                            int episodeIndex = (int)(menuState - MenuState.CAMP_EP1);
+                            int episodeIndex = menuState - MenuState.CAMP_EP1;
 
                             if (levelMgr.IsLevelUnlocked(episodeIndex, levelIndex) ||
                                 DB.TweakUnlockMaps && levelMgr.IsLevelFound(episodeIndex, levelIndex))
@@ -569,7 +569,7 @@ class Menu
                     targetCreditsNum = levelMgr.Credits;
 
                     levelMgr.UpdateProgress();
-                    return (-2, -3); // to only update the tweak file
+                    return (-2, MAIN_MENU_RESET); // to only update the tweak file
                 }
 
                 if (TouchRect(touchX, touchY, armoryMenu.DstRect, 542, 21, 452, 42))
@@ -716,7 +716,7 @@ class Menu
     {
         if (TouchRect(touchX, touchY, menuPause.CheckRect, 35, 54, 261, 64))
         {
-            return (1);
+            return PAUSE_RESUME;
         }
         else if (TouchRect(touchX, touchY, menuPause.CheckRect, 35, 134, 261, 64))
         {
@@ -724,9 +724,9 @@ class Menu
             DB.SetSfx(menuPauseMusic, menuPauseSfx, menuPauseVib);
 
             if (menuPauseMusic)
-                return (2);
+                return PAUSE_MUSIC_ON;
             else
-                return (3);
+                return PAUSE_MUSIC_OFF;
         }
         else if (TouchRect(touchX, touchY, menuPause.CheckRect, 35, 214, 261, 64))
         {
@@ -744,16 +744,16 @@ class Menu
             DB.SetSfx(menuPauseMusic, menuPauseSfx, menuPauseVib);
 
             if (menuPauseVib)
-                return (4);
+                return PAUSE_VIBRATE_ON;
             else
-                return (5);
+                return PAUSE_VIBRATE_OFF;
         }
         else if (checkExitButton && TouchRect(touchX, touchY, menuPause.CheckRect, 35, 374, 261, 64))
         {
-            return (6);
+            return PAUSE_QUIT;
         }
 
-        return (0);
+        return 0;
     }
 
     internal void DrawMenu(SpriteBatch spriteBatch, LevelMgr levelMgr)
@@ -849,7 +849,7 @@ class Menu
             }
 
             Color c;
-            int episodeIndex = (int)(menuState - MenuState.CAMP_EP1);
+            int episodeIndex = menuState - MenuState.CAMP_EP1;
             switch (episodeIndex)
             {
             case 1:
@@ -905,7 +905,7 @@ class Menu
                     levelMenuSrcRect.Width = 64;
                     levelMenuSrcRect.Height = 64;
 
-                    int levelIndex = y * 5 + x;
+                    int levelIndex = y * LEVEL_COLUMNS + x;
                     if (levelMgr.IsLevelUnlocked(episodeIndex, levelIndex) || 
                        DB.TweakUnlockMaps && levelMgr.IsLevelFound(episodeIndex, levelIndex))
                     {
@@ -998,25 +998,25 @@ class Menu
         {
             float boxWidth = 320, boxHeight = 220;
             int alpha = 20;
-            int red = 20, green = 0, blue = 0;
+            int green = 20, blue = 0;
 
             highlightSprite.SetDisplaySize((int)(ratio * boxWidth), (int)(ratio * boxHeight));
-            highlightSprite.SetColor(Color.FromNonPremultiplied(255, red, blue, glowColor[0].ColorAlpha - alpha));
+            highlightSprite.SetColor(Color.FromNonPremultiplied(255, green, blue, glowColor[0].ColorAlpha - alpha));
             highlightSprite.SetPosRatio(307, 175);
             highlightSprite.BasicDrawAddPos(spriteBatch, armoryMenu.Left - highlightSprite.Width / 2, armoryMenu.Top - highlightSprite.Height / 2);
 
             highlightSprite.SetDisplaySize((int)(ratio * boxWidth), (int)(ratio * boxHeight));
-            highlightSprite.SetColor(Color.FromNonPremultiplied(255, red, blue, glowColor[1].ColorAlpha - alpha));
+            highlightSprite.SetColor(Color.FromNonPremultiplied(255, green, blue, glowColor[1].ColorAlpha - alpha));
             highlightSprite.SetPosRatio(517, 80);
             highlightSprite.BasicDrawAddPos(spriteBatch, armoryMenu.Left - highlightSprite.Width / 2, armoryMenu.Top - highlightSprite.Height / 2);
 
             highlightSprite.SetDisplaySize((int)(ratio * boxWidth), (int)(ratio * boxHeight));
-            highlightSprite.SetColor(Color.FromNonPremultiplied(255, red, blue, glowColor[2].ColorAlpha - alpha));
+            highlightSprite.SetColor(Color.FromNonPremultiplied(255, green, blue, glowColor[2].ColorAlpha - alpha));
             highlightSprite.SetPosRatio(727, 175);
             highlightSprite.BasicDrawAddPos(spriteBatch, armoryMenu.Left - highlightSprite.Width / 2, armoryMenu.Top - highlightSprite.Height / 2);
 
             highlightSprite.SetDisplaySize((int)(ratio * boxWidth), (int)(ratio * boxHeight));
-            highlightSprite.SetColor(Color.FromNonPremultiplied(255, red, blue, glowColor[3].ColorAlpha - alpha));
+            highlightSprite.SetColor(Color.FromNonPremultiplied(255, green, blue, glowColor[3].ColorAlpha - alpha));
             highlightSprite.SetPosRatio(955, 80);
             highlightSprite.BasicDrawAddPos(spriteBatch, armoryMenu.Left - highlightSprite.Width / 2, armoryMenu.Top - highlightSprite.Height / 2);
 
@@ -1177,7 +1177,7 @@ class Menu
             if (glowColor[i].ColorAlpha > glowColor[i].TargetColorAlpha - 2 && glowColor[i].ColorAlpha < glowColor[i].TargetColorAlpha + 2)
             {
                 // set new target
-                glowColor[i].TargetColorAlpha = (byte)rand.Next(128, 255);
+                glowColor[i].TargetColorAlpha = rand.Next(128, 255);
             }
             else if (glowColor[i].ColorAlpha > glowColor[i].TargetColorAlpha)
             {

@@ -68,7 +68,7 @@ public class Numbers
                 sb.Draw(numberTexture, numberDstRect, numberSrcRect, col);
                 j++;
             }
-            prevm = (int)val;
+            prevm = val;
         }
     }
 
@@ -121,7 +121,7 @@ public class Numbers
                 sb.Draw(numberHiresTexture, numberHiresDstRect, numberHiresSrcRect, col);
                 j++;
             }
-            prevm = (int)val;
+            prevm = val;
         }
     }
 }

@@ -53,7 +53,7 @@ class Tutorial
 	private TutorialStep step;
 	private int episodeNum;
 	private int levelNum;
-	private int s;
+	private int seconds;
 	private SpriteFont font;
 	private int blinkCounter;
 	private float scale;
@@ -226,7 +226,7 @@ class Tutorial
 		if (episodeNum == 0)
         {
 			counter++;
-			s = counter / 60;
+			seconds = counter / 60;
 
 			if (levelNum == 0)
 			{
@@ -246,7 +246,7 @@ class Tutorial
 						{
 							step++;
 							counter = 0;
-							s = 0;
+							seconds = 0;
 							advance = true;
 						}
 					}
@@ -258,7 +258,7 @@ class Tutorial
 						{
 							step++;
 							counter = 0;
-							s = 0;
+							seconds = 0;
 							advance = true;
 						}
 					}
@@ -266,7 +266,7 @@ class Tutorial
 
 				if (step == TutorialStep.FIRST)
 				{
-					if (s > 0)
+					if (seconds > 0)
 					{
 						step = TutorialStep.HOLD_HORIZONTALLY;
 					}
@@ -274,38 +274,38 @@ class Tutorial
 
 				if (step <= TutorialStep.HOLD_HORIZONTALLY)
 				{
-					if (s > CLOSE_TIME)
+					if (seconds > CLOSE_TIME)
 					{
 						step = TutorialStep.MOVE;
 						counter = 0;
-						s = 0;
+						seconds = 0;
 					}
 				}
 
 				if (step <= TutorialStep.MOVE)
 				{
-					if (s > CLOSE_TIME)
+					if (seconds > CLOSE_TIME)
 					{
 						step = TutorialStep.CRYSTALS;
 						counter = 0;
-						s = 0;
+						seconds = 0;
 					}
 				}
 
 				if (step <= TutorialStep.CRYSTALS)
 				{
-					if (s > CLOSE_TIME)
+					if (seconds > CLOSE_TIME)
 					{
 						step = TutorialStep.BETWEEN_MOVE_SHOOT;
 						counter = 0;
-						s = 0;
+						seconds = 0;
 					}
 				}
 
 				if (step == TutorialStep.BETWEEN_MOVE_SHOOT)
 				{
 					counter = 0;
-					s = 0;
+					seconds = 0;
 				}
 
 				if (step <= TutorialStep.BETWEEN_MOVE_SHOOT)
@@ -314,77 +314,77 @@ class Tutorial
 					{
 						step = TutorialStep.PUNCH;
 						counter = 0;
-						s = 0;
+						seconds = 0;
 					}
 				}
 
 				if (step <= TutorialStep.PUNCH)
 				{
-					if (s > CLOSE_TIME)
+					if (seconds > CLOSE_TIME)
 					{
 						step = TutorialStep.BEAT_UP;
 						counter = 0;
-						s = 0;
+						seconds = 0;
 					}
 				}
 
 				if (step <= TutorialStep.BEAT_UP)
 				{
-					if (s > CLOSE_TIME)
+					if (seconds > CLOSE_TIME)
 					{
 						step = TutorialStep.AFTER_BEAT_UP;
                         counter = 0;
-                        s = 0;
+                        seconds = 0;
 					}
 				}
 
 				if (step == TutorialStep.AFTER_BEAT_UP)
 				{
-					int numPlayers = 0;
+					int numEnemiesAlive = 0;
 					foreach (Character c in level.enemies)
 					{
 						if (!c.isPlayer)
 						{
 							if (c.isAlive)
 							{
-								numPlayers++;
+								numEnemiesAlive++;
 							}
 						}
 					}
 
-					if (numPlayers == 0)
+					if (numEnemiesAlive == 0)
 					{
-						if (s > 1)
+						if (seconds > 1)
 						{
 							step = TutorialStep.EXIT1;
 							counter = 0;
-							s = 0;
+							seconds = 0;
 						}
 					}
 					else
 					{
 						counter = 0;
-						s = 0;
+						seconds = 0;
 					}
 				}
 
 				if (step == TutorialStep.EXIT1)
 				{
-					if (s > CLOSE_TIME)
+					if (seconds > CLOSE_TIME)
 					{
 						step = TutorialStep.EXIT2;
                         counter = 0;
-                        s = 0;
+                        seconds = 0;
 					}
 				}
 
 				if (step == TutorialStep.EXIT2)
 				{
-					if (s > CLOSE_TIME)
+					if (seconds > CLOSE_TIME)
 					{
 						step = TutorialStep.DONE1;
                         counter = 0;
-                        s = 0;
+                        seconds = 0;
 					}
 				}
 			}
@@ -420,7 +420,7 @@ class Tutorial
 						DrawString(sb, "              Hold your device horizontally.", 1);
 
 						tutClose.BasicDraw(sb);
-						Numbers.Draw(sb, tutClose.Left + 100 * ratio, tutClose.Top + 16 * ratio, CLOSE_TIME + 1 - s, Color.White);
+						Numbers.Draw(sb, tutClose.Left + 100 * ratio, tutClose.Top + 16 * ratio, CLOSE_TIME + 1 - seconds, Color.White);
 					}
 					else if (step == TutorialStep.MOVE)
 					{
@@ -436,7 +436,7 @@ class Tutorial
                         }
 
 						tutClose.BasicDraw(sb);
-                        Numbers.Draw(sb, tutClose.Left + 100 * ratio, tutClose.Top + 16 * ratio, CLOSE_TIME + 1 - s, Color.White);
+                        Numbers.Draw(sb, tutClose.Left + 100 * ratio, tutClose.Top + 16 * ratio, CLOSE_TIME + 1 - seconds, Color.White);
 					}
 					else if (step == TutorialStep.CRYSTALS)
 					{
@@ -445,7 +445,7 @@ class Tutorial
 						DrawString(sb, "of the screen shows how many that are left.", 2);
 
 						tutClose.BasicDraw(sb);
-                        Numbers.Draw(sb, tutClose.Left + 100 * ratio, tutClose.Top + 16 * ratio, CLOSE_TIME + 1 - s, Color.White);
+                        Numbers.Draw(sb, tutClose.Left + 100 * ratio, tutClose.Top + 16 * ratio, CLOSE_TIME + 1 - seconds, Color.White);
 					}
 					else if (step == TutorialStep.PUNCH)
 					{
@@ -462,7 +462,7 @@ class Tutorial
                         }
 
 						tutClose.BasicDraw(sb);
-                        Numbers.Draw(sb, tutClose.Left + 100 * ratio, tutClose.Top + 16 * ratio, CLOSE_TIME + 1 - s, Color.White);
+                        Numbers.Draw(sb, tutClose.Left + 100 * ratio, tutClose.Top + 16 * ratio, CLOSE_TIME + 1 - seconds, Color.White);
 					}
 					else if (step == TutorialStep.BEAT_UP)
 					{
@@ -471,7 +471,7 @@ class Tutorial
 						DrawString(sb, "Don't let an enemy touch you, or you will lose health.", 2);
 
 						tutClose.BasicDraw(sb);
-                        Numbers.Draw(sb, tutClose.Left + 100 * ratio, tutClose.Top + 16 * ratio, CLOSE_TIME + 1 - s, Color.White);
+                        Numbers.Draw(sb, tutClose.Left + 100 * ratio, tutClose.Top + 16 * ratio, CLOSE_TIME + 1 - seconds, Color.White);
 					}
 					else if (step == TutorialStep.EXIT1)
 					{
@@ -479,7 +479,7 @@ class Tutorial
 						DrawString(sb, "              Great, that's how it's done!", 1);
 
 						tutClose.BasicDraw(sb);
-                        Numbers.Draw(sb, tutClose.Left + 100 * ratio, tutClose.Top + 16 * ratio, CLOSE_TIME + 1 - s, Color.White);
+                        Numbers.Draw(sb, tutClose.Left + 100 * ratio, tutClose.Top + 16 * ratio, CLOSE_TIME + 1 - seconds, Color.White);
 					}
 					else if (step == TutorialStep.EXIT2)
 					{
@@ -487,7 +487,7 @@ class Tutorial
 						DrawString(sb, "Now collect any crystals left and make it to the exit.", 1);
 
 						tutClose.BasicDraw(sb);
-						Numbers.Draw(sb, tutClose.Left + 100 * ratio, tutClose.Top + 16 * ratio, CLOSE_TIME + 1 - s, Color.White);
+						Numbers.Draw(sb, tutClose.Left + 100 * ratio, tutClose.Top + 16 * ratio, CLOSE_TIME + 1 - seconds, Color.White);
 					}
 				}
 			}

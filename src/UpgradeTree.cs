@@ -131,34 +131,34 @@ public class UpgradeTree
 			creditsSprite.BasicDrawAddPos(sb, left + buyDialog.Left, top + buyDialog.Top);
 			Numbers.Draw(sb, left + buyDialog.Left + 345 * s, top + buyDialog.Top + 147 * s, buyNode.price, Color.White);
 
-			if (buyNode.dispName != null && buyNode.dispName.Equals("") == false)
+			if (buyNode.dispName != null && !buyNode.dispName.Equals(""))
 			{
 				string text = buyNode.dispName;
-				float size = s * 1.0f;
+				float size = s;
 				float sizeBase = Sprite.Ratio;
 				Vector2 strSize = font.MeasureString(text) * size;
 				sb.DrawString(font, text,
-					new Vector2((float)((left + buyDialog.Left) + (buyDialog.Width / 2) - strSize.X / 2.0f), (top + buyDialog.Top + 16 * sizeBase)),
+					new Vector2((left + buyDialog.Left) + (buyDialog.Width / 2) - strSize.X / 2.0f, (top + buyDialog.Top + 16 * sizeBase)),
 					Color.White, 0, new Vector2(), (size), SpriteEffects.None, 0);
 			}
-			if (buyNode.description1 != null && buyNode.description1.Equals("") == false)
+			if (buyNode.description1 != null && !buyNode.description1.Equals(""))
 			{
 				string text = buyNode.description1;
 				float size = s / 1.6f;
 				float sizeBase = Sprite.Ratio;
 				Vector2 strSize = font.MeasureString(text) * size;
 				sb.DrawString(font, text,
-					new Vector2((float)((left + buyDialog.Left) + (16 * sizeBase)), (top + buyDialog.Top + 58 * sizeBase)),
+					new Vector2((left + buyDialog.Left) + (16 * sizeBase), (top + buyDialog.Top + 58 * sizeBase)),
 					Color.White, 0, new Vector2(), (size), SpriteEffects.None, 0);
 			}
-			if (buyNode.description2 != null && buyNode.description2.Equals("") == false)
+			if (buyNode.description2 != null && !buyNode.description2.Equals(""))
 			{
 				string text = buyNode.description2;
 				float size = s / 1.6f;
 				float sizeBase = Sprite.Ratio;
 				Vector2 strSize = font.MeasureString(text) * size;
 				sb.DrawString(font, text,
-					new Vector2((float)((left + buyDialog.Left) + (16 * sizeBase)), (top + buyDialog.Top + 86 * sizeBase)),
+					new Vector2((left + buyDialog.Left) + (16 * sizeBase), (top + buyDialog.Top + 86 * sizeBase)),
 					Color.White, 0, new Vector2(), (size), SpriteEffects.None, 0);
 			}
 		}
@@ -166,7 +166,7 @@ public class UpgradeTree
 
 	void TapOne(Point p, TreeNode node, SoundEffect tapSound)
 	{
-		if (node.isOwned == false)
+		if (!node.isOwned)
 		{
 			if (node.parent == null || node.parent.isOwned)
 			{

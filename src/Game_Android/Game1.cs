@@ -76,7 +76,7 @@ namespace Game_Android
             screenWidth = graphics.GraphicsDevice.Viewport.Width;
             screenHeight = graphics.GraphicsDevice.Viewport.Height;
 
-            ratio = (float)screenHeight / 720.0f;
+            ratio = screenHeight / 720.0f;
             MAX_MOVE_DIST *= ratio;
             MIN_MOVE_DIST *= ratio;
 
@@ -100,7 +100,7 @@ namespace Game_Android
 
             bool isLeftPressed = false;
             bool isRightPressed = false;
-            double l1 = 0;
+            double leftThumbDist = 0;
 
             tapInfoLeft.isTap = false;
             tapInfoRight.isTap = false;
@@ -157,8 +157,8 @@ namespace Game_Android
                         else if (moveInfo.dy > 1) moveInfo.dy = 1;
 
                         moveInfo.isMove = true;
-                        l1 = Math.Sqrt(Math.Pow(touchX - leftThumbX, 2) + Math.Pow(touchY - leftThumbY, 2));
-                        if (l1 > MAX_MOVE_DIST) l1 = MAX_MOVE_DIST;
+                        leftThumbDist = Math.Sqrt(Math.Pow(touchX - leftThumbX, 2) + Math.Pow(touchY - leftThumbY, 2));
+                        if (leftThumbDist > MAX_MOVE_DIST) leftThumbDist = MAX_MOVE_DIST;
                     }
                 }
                 else
@@ -173,8 +173,8 @@ namespace Game_Android
                     }
                     else if (touch.State == TouchLocationState.Released)
                     {
-                        double l2 = Math.Sqrt(Math.Pow(touchX - firstRightX, 2) + Math.Pow(touchY - firstRightY, 2));
-                        if (l2 < MIN_MOVE_DIST && rightHoldCounter < 60)
+                        double rightDragDist = Math.Sqrt(Math.Pow(touchX - firstRightX, 2) + Math.Pow(touchY - firstRightY, 2));
+                        if (rightDragDist < MIN_MOVE_DIST && rightHoldCounter < 60)
                         {
                             shootInfo.isShoot = true;
                         }
@@ -230,7 +230,7 @@ namespace Game_Android
             isLeftThumbPressed = isLeftPressed;
             isRightThumbPressed = isRightPressed;
 
-            if (isLeftThumbPressed == false || l1 < MIN_MOVE_DIST)
+            if (!isLeftThumbPressed || leftThumbDist < MIN_MOVE_DIST)
             {
                 moveInfo.isMove = false;
                 moveInfo.dx = 0;

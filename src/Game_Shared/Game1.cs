@@ -80,7 +80,7 @@ namespace Game_Shared
 
 		public void LoadContent(GraphicsDevice gd, ContentManager content)
 		{
-			themes = new Song[9];
+			themes = new Song[NUM_THEMES];
 
 			for (int i = 0; i < NUM_THEMES; i++)
 			{
@@ -89,7 +89,7 @@ namespace Game_Shared
 
 			screenWidth = Util.GetScreenWidth();
 			screenHeight = Util.GetScreenHeight();
-			ratio = (float)screenHeight / 720.0f;
+			ratio = screenHeight / 720.0f;
 
 			float baseSize = 64.0f;
 			float unscaledSize = (float)Math.Round(baseSize * ratio);
@@ -204,11 +204,11 @@ namespace Game_Shared
 							shouldPlayMusic = false;
 							menu.StopMusic();
 						}
-						else if (res == Menu.PAUSE_SOUND_ON)
+						else if (res == Menu.PAUSE_VIBRATE_ON)
 						{
 							CanVibrate = true;
 						}
-						else if (res == Menu.PAUSE_SOUND_OFF)
+						else if (res == Menu.PAUSE_VIBRATE_OFF)
 						{
 							CanVibrate = false;
 						}
@@ -325,11 +325,11 @@ namespace Game_Shared
 							// need to mute actual instance as well
 							MediaPlayer.Stop();
 						}
-						else if (res == Menu.PAUSE_SOUND_ON)
+						else if (res == Menu.PAUSE_VIBRATE_ON)
 						{
 							CanVibrate = true;
 						}
-						else if (res == Menu.PAUSE_SOUND_OFF)
+						else if (res == Menu.PAUSE_VIBRATE_OFF)
 						{
 							CanVibrate = false;
 						}
