@@ -47,30 +47,30 @@ public class Character
         float r1;
         HitCircle hc2;
         HitCircle hc1;
-        int num2;
-        int num1;
+        int numCircles2;
+        int numCircles1;
         float x2;
         float x1;
         float y2;
         float y1;
         bool isColl = false;
-        num2 = other.hitList.Length;
-        num1 = this.hitList.Length;
-        if(num2 > 2)
+        numCircles2 = other.hitList.Length;
+        numCircles1 = this.hitList.Length;
+        if(numCircles2 > 2)
         {
-            num2 = 2;
+            numCircles2 = 2;
         }
-        if(num1 > 2)
+        if(numCircles1 > 2)
         {
-            num1 = 2;
+            numCircles1 = 2;
         }
-        for (int c1 = 0; c1 < num1; c1++)
+        for (int c1 = 0; c1 < numCircles1; c1++)
         {
             hc1 = this.hitList[c1];
             x1 = (float)(xpos + Math.Cos(angle + hc1.angle) * hc1.dist * ratio);
             y1 = (float)(ypos + Math.Sin(angle + hc1.angle) * hc1.dist * ratio);
             r1 = hc1.radius * ratio;
-            for (int c2 = 0; c2 < num2; c2++)
+            for (int c2 = 0; c2 < numCircles2; c2++)
             {
                 hc2 = other.hitList[c2];
                 x2 = (float)(other.x + Math.Cos(other.angle + hc2.angle) * hc2.dist * ratio);
@@ -89,9 +89,9 @@ public class Character
                     }
                     else
                     {
-                        var angle5 = Math.Atan2(y1 - y2, x1 - x2);
-                        dx = (float)(Math.Cos(angle5) * ratio);
-                        dy = (float)(Math.Sin(angle5) * ratio);
+                        var pushAngle = Math.Atan2(y1 - y2, x1 - x2);
+                        dx = (float)(Math.Cos(pushAngle) * ratio);
+                        dy = (float)(Math.Sin(pushAngle) * ratio);
                         var dxx = x + dx;
                         var dyy = y + dy;
                         if (dx > 0)
@@ -148,13 +148,13 @@ public class Character
         }
         float r1;
         HitCircle hc1;
-        int num1;
+        int numCircles1;
         float x1;
         float y1;
         bool isColl = false;
         {
-            num1 = this.hitList.Length;
-            for (int c1 = 0; c1 < num1; c1++)
+            numCircles1 = this.hitList.Length;
+            for (int c1 = 0; c1 < numCircles1; c1++)
             {
                 hc1 = this.hitList[c1];
                 x1 = (float)(this.x + Math.Cos(angle + hc1.angle) * hc1.dist * ratio);

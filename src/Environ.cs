@@ -10,8 +10,8 @@ class Environ
 
     internal virtual void Init(int xTile, int yTile, int episode, int interval, int timer, int type)
     {
-        x = (float)(xTile * Sprite.TileWidth + Sprite.TileWidth / 2f) * Sprite.Ratio;
-        y = ((float)(yTile * Sprite.TileWidth + Sprite.TileWidth / 2f)) * Sprite.Ratio;
+        x = (xTile * Sprite.TileWidth + Sprite.TileWidth / 2f) * Sprite.Ratio;
+        y = (yTile * Sprite.TileWidth + Sprite.TileWidth / 2f) * Sprite.Ratio;
         intervalTime = interval;
         timeOffset = timer;
         curEpisode = episode;

@@ -95,7 +95,7 @@ internal class Flamer : Environ
                             if (sfxMult > 0.8f) {
 								sfxMult = 0.8f;
                             }
-							float sfxPan = (float)(x - player.x)/Sprite.Ratio/700;
+							float sfxPan = (x - player.x)/Sprite.Ratio/700;
 							if (sfxPan < -1f) {
 								sfxPan = -1f;
 							}
@@ -230,7 +230,7 @@ internal class Geyser : Environ
 						sfxMult = 1f;
 					}
 
-					float sfxPan = (float)(x - player.x)/Sprite.Ratio/800;
+					float sfxPan = (x - player.x)/Sprite.Ratio/800;
 					if (sfxPan < -1f) {
 						sfxPan = -1f;
 					}

@@ -69,7 +69,7 @@ internal class Amoeba : Enemy
         {
             dx = rand.Next(0, 10) * (rand.Next(0, 2) == 0 ? 1 : -1) / 20f * ratio;
             dy = rand.Next(0, 10) * (rand.Next(0, 2) == 0 ? 1 : -1) / 20f * ratio;
-            movementCounter = rand.Next(30, LAVA_HIT);
+            movementCounter = rand.Next(30, 300);
         }
         if (level.IsAllowedX(this, dx)) x += dx;
         if (level.IsAllowedY(this, dy)) y += dy;

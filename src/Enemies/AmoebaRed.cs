@@ -83,7 +83,7 @@ class AmoebaRed : Enemy
 	{
 		// When hit the amoeba gets angry for a time
 
-		angryCounter = LAVA_HIT;
+		angryCounter = 300;
 
 		if (sfxLimit1 <= 0)
 		{

@@ -123,7 +123,7 @@ class Bug : Enemy
 			{
 				angle = (float)(rand.NextDouble() * 2 * Math.PI);
 
-				movementCounter = rand.Next(100, LAVA_HIT);
+				movementCounter = rand.Next(100, 300);
 
 				isAttack = false;
 			}

@@ -517,7 +517,7 @@ class Demon : Enemy
 
 class DemonOrange : Demon
 {
-	static Texture2D redTexture;           // Shared by all instances
+	static Texture2D orangeTexture;           // Shared by all instances
 	static SoundEffect sfxAttack;       // Sound effect
 
 	static SoundEffect sfxHit;          // Sound effect
@@ -528,7 +528,7 @@ class DemonOrange : Demon
 	// Must be called before any objects can be used and before Init()
 	internal static void Load(ContentManager content, float _tileWidth)
 	{
-		redTexture = Util.LoadTexture("enemies/demon_orange");
+		orangeTexture = Util.LoadTexture("enemies/demon_orange");
 		tileWidth = _tileWidth;
 
 		sfxAttack = Util.LoadSfx("demon_attack");
@@ -553,22 +553,22 @@ class DemonOrange : Demon
 		// Initial source rectangle
 		srcRect.X = 0;
 		srcRect.Y = 0;
-		srcRect.Width = redTexture.Height;
-		srcRect.Height = redTexture.Height;
+		srcRect.Width = orangeTexture.Height;
+		srcRect.Height = orangeTexture.Height;
 
 		// Rotation origin is the middle of the sprite
-		origin = new Vector2(redTexture.Height / 2f, redTexture.Height / 2f);
+		origin = new Vector2(orangeTexture.Height / 2f, orangeTexture.Height / 2f);
 
 		// Initial destination rectangle
-		dstRect.Width = (int)(redTexture.Height * Character.ratio);
-		dstRect.Height = (int)(redTexture.Height * Character.ratio);
+		dstRect.Width = (int)(orangeTexture.Height * Character.ratio);
+		dstRect.Height = (int)(orangeTexture.Height * Character.ratio);
 
 		// Tile center
-		this.x = (x * tileWidth + redTexture.Height / 2f) * Character.ratio;
-		this.y = (y * tileWidth + redTexture.Height / 2f) * Character.ratio;
+		this.x = (x * tileWidth + orangeTexture.Height / 2f) * Character.ratio;
+		this.y = (y * tileWidth + orangeTexture.Height / 2f) * Character.ratio;
 
 		// Set variables to their initial state
-		numSprites = redTexture.Width / redTexture.Height;
+		numSprites = orangeTexture.Width / orangeTexture.Height;
 		spriteCounter = 0;
 		spriteNum = 0;
 		movementCounter = 0;
@@ -609,15 +609,15 @@ class DemonOrange : Demon
 		}
 
 		// Set which sprite to use (horizontally)
-		srcRect.X = spriteNum * redTexture.Height;
+		srcRect.X = spriteNum * orangeTexture.Height;
 
-		sb.Draw(redTexture, dstRect, srcRect, Color.White, angle + MathHelper.PiOver2, origin, SpriteEffects.None, 0f);
+		sb.Draw(orangeTexture, dstRect, srcRect, Color.White, angle + MathHelper.PiOver2, origin, SpriteEffects.None, 0f);
 	}
 }
 
 class DemonBlack : Demon
 {
-	static Texture2D redTexture;           // Shared by all instances
+	static Texture2D blackTexture;           // Shared by all instances
 	static SoundEffect sfxAttack;       // Sound effect
 
 	static SoundEffect sfxHit;          // Sound effect
@@ -628,7 +628,7 @@ class DemonBlack : Demon
 	// Must be called before any objects can be used and before Init()
 	internal static void Load(ContentManager content, float _tileWidth)
 	{
-		redTexture = Util.LoadTexture("enemies/demon_black");
+		blackTexture = Util.LoadTexture("enemies/demon_black");
 		tileWidth = _tileWidth;
 
 		sfxAttack = Util.LoadSfx("demon_attack");
@@ -653,22 +653,22 @@ class DemonBlack : Demon
 		// Initial source rectangle
 		srcRect.X = 0;
 		srcRect.Y = 0;
-		srcRect.Width = redTexture.Height;
-		srcRect.Height = redTexture.Height;
+		srcRect.Width = blackTexture.Height;
+		srcRect.Height = blackTexture.Height;
 
 		// Rotation origin is the middle of the sprite
-		origin = new Vector2(redTexture.Height / 2f, redTexture.Height / 2f);
+		origin = new Vector2(blackTexture.Height / 2f, blackTexture.Height / 2f);
 
 		// Initial destination rectangle
-		dstRect.Width = (int)(redTexture.Height * Character.ratio);
-		dstRect.Height = (int)(redTexture.Height * Character.ratio);
+		dstRect.Width = (int)(blackTexture.Height * Character.ratio);
+		dstRect.Height = (int)(blackTexture.Height * Character.ratio);
 
 		// Tile center
-		this.x = (x * tileWidth + redTexture.Height / 2f) * Character.ratio;
-		this.y = (y * tileWidth + redTexture.Height / 2f) * Character.ratio;
+		this.x = (x * tileWidth + blackTexture.Height / 2f) * Character.ratio;
+		this.y = (y * tileWidth + blackTexture.Height / 2f) * Character.ratio;
 
 		// Set variables to their initial state
-		numSprites = redTexture.Width / redTexture.Height;
+		numSprites = blackTexture.Width / blackTexture.Height;
 		spriteCounter = 0;
 		spriteNum = 0;
 		movementCounter = 0;
@@ -709,9 +709,9 @@ class DemonBlack : Demon
 		}
 
 		// Set which sprite to use (horizontally)
-		srcRect.X = spriteNum * redTexture.Height;
+		srcRect.X = spriteNum * blackTexture.Height;
 
-		sb.Draw(redTexture, dstRect, srcRect, Color.White, angle + MathHelper.PiOver2, origin, SpriteEffects.None, 0f);
+		sb.Draw(blackTexture, dstRect, srcRect, Color.White, angle + MathHelper.PiOver2, origin, SpriteEffects.None, 0f);
 	}
 }
 

@@ -6,7 +6,7 @@ using Microsoft.Xna.Framework.Graphics;
 internal class FollowerRed : Follower
 {
     /// <summary>
-    /// 色違いのTile.
+    /// The recoloured texture.
     /// </summary>
     private static Texture2D textureRed;
     private static SoundEffect sfxAttack;
@@ -47,7 +47,7 @@ internal class FollowerRed : Follower
         spriteNum = 0;
         movementCounter = 0;
         rotationCounter = 0;
-        health = LAVA_HIT;
+        health = 300;
         hitRadius = 32;
         attack = 24;
         hitList[0].radius = hitRadius;

@@ -68,7 +68,7 @@ class Frog : Enemy
 
     protected override void SfxHit()
     {
-        angryCounter = LAVA_HIT;
+        angryCounter = 300;
         if (sfxLimit1 <= 0)
         {
             sfxLimit1 = 20;
@@ -97,7 +97,7 @@ class Frog : Enemy
             return;
         }
 
-        bool fireball_obstacle = true; // false if a wall/locked door/etc. blocks the fireball
+        bool hasLineOfSight = true; // false if a wall/locked door/etc. blocks the fireball
         float distP = (float)Math.Sqrt(Math.Pow(x - (playerX), 2) + Math.Pow(y - playerY, 2));
 
         /**
@@ -120,13 +120,13 @@ class Frog : Enemy
             }
             else
             {
-                fireball_obstacle = false;
+                hasLineOfSight = false;
             }
         }
 
         bool keep_distance = false;
         
-        if (distP < detectionRadius && fireball_obstacle)
+        if (distP < detectionRadius && hasLineOfSight)
         {
             float angleToPlayer = (float)Math.Atan2(playerY - y, playerX - x);
             dx = ((float)Math.Cos(angleToPlayer) * 1.5f * Character.ratio);
@@ -161,7 +161,7 @@ class Frog : Enemy
                 }
 
                 changedAngle = angle;
-                movementCounter = rand.Next(70, LAVA_HIT);
+                movementCounter = rand.Next(70, 300);
             }
 
             if (Math.Abs(changedAngle - targetAngle) > 0.1)
@@ -189,7 +189,7 @@ class Frog : Enemy
 
                 targetAngle = (float)rand.NextDouble() * (float)Math.PI * 2; // between 0 and 2pi radians
                 changedAngle = angle;
-                movementCounter = rand.Next(70, LAVA_HIT);
+                movementCounter = rand.Next(70, 300);
             }
 
             if (Math.Abs(changedAngle - targetAngle) > 0.1)
@@ -205,7 +205,7 @@ class Frog : Enemy
         /**
 		 * shooting
 		 */
-        if (fireball_obstacle)
+        if (hasLineOfSight)
         {
             if (nearCounter > 30 || angryCounter > 0) // nearCounter counts frames (60 frames -> 1 sec)
             {
@@ -324,7 +324,7 @@ class Frog : Enemy
             }
         }
 
-        srcRect.X = (int)(spriteNum * srcRect.Width);
+        srcRect.X = spriteNum * srcRect.Width;
         sb.Draw(texture, dstRect, srcRect, Color.White, angle + (float)Math.PI / 2, origin, SpriteEffects.None, 0);
 
     }

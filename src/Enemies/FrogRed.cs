@@ -67,7 +67,7 @@ class FrogRed : Enemy
 
     protected override void SfxHit()
     {
-        angryCounter = LAVA_HIT;
+        angryCounter = 300;
         if (sfxLimit1 <= 0)
         {
             sfxLimit1 = 20;
@@ -96,7 +96,7 @@ class FrogRed : Enemy
             return;
         }
 
-        bool fireball_obstacle = true; // false if a wall/locked door/etc. blocks the fireball
+        bool hasLineOfSight = true; // false if a wall/locked door/etc. blocks the fireball
         float distP = (float)Math.Sqrt(Math.Pow(x - (playerX), 2) + Math.Pow(y - playerY, 2));
 
         /**
@@ -119,13 +119,13 @@ class FrogRed : Enemy
             }
             else
             {
-                fireball_obstacle = false;
+                hasLineOfSight = false;
             }
         }
 
         bool keep_distance = false;
         
-        if (distP < detectionRadius && fireball_obstacle)
+        if (distP < detectionRadius && hasLineOfSight)
         {
             float angleToPlayer = (float)Math.Atan2(playerY - y, playerX - x);
             dx = ((float)Math.Cos(angleToPlayer) * 1.9f * Character.ratio);
@@ -160,7 +160,7 @@ class FrogRed : Enemy
                 }
 
                 changedAngle = angle;
-                movementCounter = rand.Next(70, LAVA_HIT);
+                movementCounter = rand.Next(70, 300);
             }
 
             if (Math.Abs(changedAngle - targetAngle) > 0.1)
@@ -188,7 +188,7 @@ class FrogRed : Enemy
 
                 targetAngle = (float)rand.NextDouble() * (float)Math.PI * 2; // between 0 and 2pi radians
                 changedAngle = angle;
-                movementCounter = rand.Next(70, LAVA_HIT);
+                movementCounter = rand.Next(70, 300);
             }
 
             if (Math.Abs(changedAngle - targetAngle) > 0.1)
@@ -204,7 +204,7 @@ class FrogRed : Enemy
         /**
 		 * shooting
 		 */
-        if (fireball_obstacle)
+        if (hasLineOfSight)
         {
             if (nearCounter > 30 || angryCounter > 0) // nearCounter counts frames (60 frames -> 1 sec)
             {
@@ -323,7 +323,7 @@ class FrogRed : Enemy
             }
         }
 
-        srcRect.X = (int)(spriteNum * srcRect.Width);
+        srcRect.X = spriteNum * srcRect.Width;
         sb.Draw(texture, dstRect, srcRect, Color.White, angle + (float)Math.PI / 2, origin, SpriteEffects.None, 0);
 
     }

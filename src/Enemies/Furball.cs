@@ -137,7 +137,7 @@ class Furball : Enemy
         {
             // player is out of range, follow the walls
             float angleToGoTo = 0;
-            int free = -1;
+            int blockedIndex = -1;
             // run checks
             for (int i = 0; i < NUM_POINTS; i++)
             {
@@ -148,7 +148,7 @@ class Furball : Enemy
                 }
                 else
                 {
-                    tangent[i].isFree = (int)tile.tile > 1 && (int)tile.tile < 12 || tile.type == LevelMgr.MapTileType.OBJECT;
+                    tangent[i].isFree = tile.tile > LevelMgr.MapTileTile.FLOOR_FIRST && tile.tile < LevelMgr.MapTileTile.FLOOR_LAST || tile.type == LevelMgr.MapTileType.OBJECT;
                 }
             }
 
@@ -159,7 +159,7 @@ class Furball : Enemy
                 {
                     if (!tangent[i].isFree)
                     {
-                        free = i;
+                        blockedIndex = i;
                         break;
                     }
                 }
@@ -203,20 +203,20 @@ class Furball : Enemy
                 {
                     if (!tangent[i].isFree)
                     {
-                        free = i;
+                        blockedIndex = i;
                         break;
                     }
                 }
             }
 
-            if (free == -1)
+            if (blockedIndex == -1)
             {
                 angleToGoTo = (float)Math.Atan2(tangent[lastIndex].Y, tangent[lastIndex].X) - (float)Math.PI / 3;
             }
             else
             {
-                angleToGoTo = (float)Math.Atan2(tangent[free].Y, tangent[free].X) - (float)Math.PI / 3;
-                lastIndex = free;
+                angleToGoTo = (float)Math.Atan2(tangent[blockedIndex].Y, tangent[blockedIndex].X) - (float)Math.PI / 3;
+                lastIndex = blockedIndex;
             }
             dx = (float)(Math.Cos(angleToGoTo) * 2 * Character.ratio);
             dy = (float)(Math.Sin(angleToGoTo) * 2 * Character.ratio);
@@ -301,7 +301,7 @@ class Furball : Enemy
             }
         }
 
-        srcRect.X = (int)(spriteNum * 50);
+        srcRect.X = spriteNum * 50;
         sb.Draw(texture, dstRect, srcRect, Color.White, angle, origin, SpriteEffects.None, 0);
 
     }
