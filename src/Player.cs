@@ -168,7 +168,7 @@ public class Player : Character
 
         weaponManager.Init();
 
-        health = (int)((float)MAX_HEALTH * DB.GearMaxHealth);
+        health = (int)(MAX_HEALTH * DB.GearMaxHealth);
         hitCooldown = 0;
         dieCounter = 0;
         isSlimeDying = false;
@@ -191,7 +191,7 @@ public class Player : Character
         }
         else
         {
-            regenMaxHealth = (int)((float)MAX_HEALTH * DB.GearMaxHealth / DB.GearHealthRegen);
+            regenMaxHealth = (int)(MAX_HEALTH * DB.GearMaxHealth / DB.GearHealthRegen);
         }
 
         x = 0f;
@@ -273,7 +273,7 @@ public class Player : Character
             return;
         }
 
-        if (attack == 200)
+        if (attack == SLIME_HIT)
         {
 
             health = 0;
@@ -324,7 +324,7 @@ public class Player : Character
 
                 if (!DB.TweakEndlessHealth)
                 {
-                    health -= (int)((float)attack * DB.GearArmor);
+                    health -= (int)(attack * DB.GearArmor);
                 }
 
 
@@ -339,7 +339,7 @@ public class Player : Character
                         ShouldSplatter = true;
                     }
 
-                    float v = attack / 10f;
+                    float flingSpeed = attack / 10f;
 
                     dieDx = dx;
                     dieDy = dy;
@@ -354,13 +354,13 @@ public class Player : Character
 
                     if (DB.TweakGoreLevel > 3)
                     {
-                        headDx = (float)Math.Cos(headAngle) * v * 2f;
-                        headDy = (float)Math.Sin(headAngle) * v * 2f;
+                        headDx = (float)Math.Cos(headAngle) * flingSpeed * 2f;
+                        headDy = (float)Math.Sin(headAngle) * flingSpeed * 2f;
                     }
                     else if (DB.TweakGoreLevel > 2)
                     {
-                        headDx = (float)Math.Cos(headAngle) * v;
-                        headDy = (float)Math.Sin(headAngle) * v;
+                        headDx = (float)Math.Cos(headAngle) * flingSpeed;
+                        headDy = (float)Math.Sin(headAngle) * flingSpeed;
                     }
                     else
                     {
@@ -371,17 +371,17 @@ public class Player : Character
                     weaponX = 0f;
                     weaponY = 0f;
                     weaponAng = angle;
-                    weaponDx = (float)Math.Cos(weaponAng) * v;
-                    weaponDy = (float)Math.Sin(weaponAng) * v;
+                    weaponDx = (float)Math.Cos(weaponAng) * flingSpeed;
+                    weaponDy = (float)Math.Sin(weaponAng) * flingSpeed;
                     weaponAx = (float)(rand.NextDouble() / 3d) * (rand.Next(0, 2) == 0 ? -1f : 1f);
 
 
 
                     footAngle = (float)(rand.NextDouble() * Math.PI * 2d);
-                    footOffset = 0.5f + (float)(rand.NextDouble() * v);
+                    footOffset = 0.5f + (float)(rand.NextDouble() * flingSpeed);
 
                     armAngle = (float)(rand.NextDouble() * Math.PI * 2d);
-                    armOffset = 0.5f + (float)(rand.NextDouble() * v);
+                    armOffset = 0.5f + (float)(rand.NextDouble() * flingSpeed);
 
                 }
 
@@ -405,15 +405,15 @@ public class Player : Character
 
     internal bool HasMaxHealth()
     {
-        return health >= (int)((float)MAX_HEALTH * DB.GearMaxHealth);
+        return health >= (int)(MAX_HEALTH * DB.GearMaxHealth);
     }
 
-    internal void GiveHealth(int v)
+    internal void GiveHealth(int amount)
     {
-        health += v;
-        if (health > (int)((float)MAX_HEALTH * DB.GearMaxHealth))
+        health += amount;
+        if (health > (int)(MAX_HEALTH * DB.GearMaxHealth))
         {
-            health = (int)((float)MAX_HEALTH * DB.GearMaxHealth);
+            health = (int)(MAX_HEALTH * DB.GearMaxHealth);
         }
     }
 
@@ -598,7 +598,7 @@ public class Player : Character
                 dieCounter++;
             }
 
-            float a = 255f - (255f * ((float)dieCounter / 255f));
+            float a = 255f - (255f * (dieCounter / 255f));
 
             Color c = Color.FromNonPremultiplied(DB.TweakBodyColor.R, 255, DB.TweakBodyColor.B, (int)a);
 
@@ -633,7 +633,7 @@ public class Player : Character
                 dieDy *= 0.96f;
                 dieAngle *= 0.96f;
             }
-            float a = 255f - (255f * ((float)dieCounter / 255f));
+            float a = 255f - (255f * (dieCounter / 255f));
 
             Color c = Color.FromNonPremultiplied(DB.TweakBodyColor.R, DB.TweakBodyColor.G, DB.TweakBodyColor.B, (int)a);
 
@@ -733,7 +733,7 @@ public class Player : Character
         numberDstRect.X = (screenWidth / 2) - (4 * numberDstRect.Width);
         numberDstRect.Y = (int)(screenHeight - (1.5 * numberDstRect.Height));
 
-        numberSrcRect.X = (int)(health / MAX_HEALTH) * numberSrcRect.Width;
+        numberSrcRect.X = (health / 100) * numberSrcRect.Width;
 
         spriteBatch.Draw(numberTexture, numberDstRect, numberSrcRect, Color.White);
 
@@ -741,7 +741,7 @@ public class Player : Character
         numberDstRect.X = (screenWidth / 2) - (3 * numberDstRect.Width);
         numberDstRect.Y = (int)(screenHeight - (1.5 * numberDstRect.Height));
 
-        numberSrcRect.X = (int)((health % MAX_HEALTH) / 10) * numberSrcRect.Width;
+        numberSrcRect.X = ((health % 100) / 10) * numberSrcRect.Width;
 
         spriteBatch.Draw(numberTexture, numberDstRect, numberSrcRect, Color.White);
 
@@ -749,7 +749,7 @@ public class Player : Character
         numberDstRect.X = (screenWidth / 2) - (2 * numberDstRect.Width);
         numberDstRect.Y = (int)(screenHeight - (1.5 * numberDstRect.Height));
 
-        numberSrcRect.X = (int)(health % 10) * numberSrcRect.Width;
+        numberSrcRect.X = (health % 10) * numberSrcRect.Width;
 
         spriteBatch.Draw(numberTexture, numberDstRect, numberSrcRect, Color.White);
 
@@ -757,30 +757,30 @@ public class Player : Character
         if (weaponManager.DrawIcons(spriteBatch,
             (float)((screenWidth / 2) + (1.5 * numberDstRect.Width)), screenHeight - numberDstRect.Height))
         {
-            int n = (int)(26f * ratio);
+            int ammoIconGap = (int)(26f * ratio);
 
-            int v = weaponManager.GetAmmo();
+            int ammo = weaponManager.GetAmmo();
 
-            numberDstRect.X = (screenWidth / 2) + (2 * numberDstRect.Width) + n;
+            numberDstRect.X = (screenWidth / 2) + (2 * numberDstRect.Width) + ammoIconGap;
             numberDstRect.Y = (int)(screenHeight - (1.5 * numberDstRect.Height));
 
-            numberSrcRect.X = (int)(v / MAX_HEALTH) * numberSrcRect.Width;
+            numberSrcRect.X = (ammo / 100) * numberSrcRect.Width;
 
             spriteBatch.Draw(numberTexture, numberDstRect, numberSrcRect, Color.White);
 
 
-            numberDstRect.X = (screenWidth / 2) + (3 * numberDstRect.Width) + n;
+            numberDstRect.X = (screenWidth / 2) + (3 * numberDstRect.Width) + ammoIconGap;
             numberDstRect.Y = (int)(screenHeight - (1.5 * numberDstRect.Height));
 
-            numberSrcRect.X = (int)((v % MAX_HEALTH) / 10) * numberSrcRect.Width;
+            numberSrcRect.X = ((ammo % 100) / 10) * numberSrcRect.Width;
 
             spriteBatch.Draw(numberTexture, numberDstRect, numberSrcRect, Color.White);
 
 
-            numberDstRect.X = (screenWidth / 2) + (4 * numberDstRect.Width) + n;
+            numberDstRect.X = (screenWidth / 2) + (4 * numberDstRect.Width) + ammoIconGap;
             numberDstRect.Y = (int)(screenHeight - (1.5 * numberDstRect.Height));
 
-            numberSrcRect.X = (int)(v % 10) * numberSrcRect.Width;
+            numberSrcRect.X = (ammo % 10) * numberSrcRect.Width;
 
             spriteBatch.Draw(numberTexture, numberDstRect, numberSrcRect, Color.White);
 

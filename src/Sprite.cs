@@ -113,18 +113,18 @@ public class Sprite
 			if (overrideWidth == 0)
 			{
 				dstRect.Width = (int)(tex.Height * ratio);
-				origin = new Vector2((float)tex.Height / 2f, (float)tex.Height / 2f);
+				origin = new Vector2(tex.Height / 2f, tex.Height / 2f);
 			}
 			else
 			{
 				dstRect.Width = (int)(overrideWidth * ratio);
-				origin = new Vector2((float)overrideWidth / 2f, (float)tex.Height / 2f);
+				origin = new Vector2(overrideWidth / 2f, tex.Height / 2f);
 			}
 		}
 		else
 		{
 			dstRect.Width = (int)(tex.Width * ratio);
-			origin = new Vector2((float)tex.Width / 2f, (float)tex.Height / 2f); 
+			origin = new Vector2(tex.Width / 2f, tex.Height / 2f); 
 		}
 		dstRect.Height = (int)(tex.Height * ratio);
 

@@ -103,7 +103,7 @@ public class WallMgr
 
 		foreach (var e in levelMgr.enemies)
 		{
-			if (e is Enemy && ((Enemy)e).IsAlive)
+			if (e is Enemy && e.IsAlive)
 			{
 				numEnemiesInList++;
 			}
@@ -124,11 +124,11 @@ public class WallMgr
 			// Clear some dead enemies
 			for (int i = levelMgr.enemies.Count - 1; i >= 0; i--)
 			{
-				if (levelMgr.enemies[i] is Enemy == false)
+				if (!(levelMgr.enemies[i] is Enemy))
 				{
 					continue;
 				}
-				if ((levelMgr.enemies[i].IsAlive == false))
+				if (!levelMgr.enemies[i].IsAlive)
 				{
 					levelMgr.enemies.RemoveAt(i);
 					cleared++;
@@ -145,8 +145,8 @@ public class WallMgr
 	{
 		for (int i = levelMgr.enemies.Count - 1; i >= 0; i--)
 		{
-			if (levelMgr.enemies[i] is Enemy == false ||
-				levelMgr.enemies[i] is Fly == false)
+			if (!(levelMgr.enemies[i] is Enemy) ||
+				!(levelMgr.enemies[i] is Fly))
 			{
 				continue;
 			}
@@ -226,14 +226,14 @@ public class WallMgr
 
 						int spawnIndex = rand.Next(0, spawners.Count);
 						newEnemy.Init(spawners[spawnIndex].xPos, spawners[spawnIndex].yPos);
-						newEnemy.angle = (float)(MathHelper.Pi / 2f);
+						newEnemy.angle = MathHelper.Pi / 2f;
 
-						float m = (float)Math.Log(80 + wallTimer / 100) / 10f;
-						if (m < 0.2f)
+						float wallSpeed = (float)Math.Log(80 + wallTimer / 100) / 10f;
+						if (wallSpeed < 0.2f)
 						{
-							m = 0.2f;
+							wallSpeed = 0.2f;
 						}
-						newEnemy.SetWall(m);
+						newEnemy.SetWall(wallSpeed);
 
 						levelMgr.enemies.Add(newEnemy);
 					}
@@ -319,7 +319,7 @@ public class WallMgr
 				break;
 
 			case WallState.PLAYER_DIED: 
-				if(wallTimer > 40 && currentScore > hiScore && isCheat == false)
+				if(wallTimer > 40 && currentScore > hiScore && !isCheat)
                 {
 					DB.SetHighscore(1, currentMap, currentScore);
 				}

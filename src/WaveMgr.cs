@@ -116,21 +116,21 @@ public class WaveMgr
 
 	private bool IsAllEnemiesDead(LevelMgr levelMgr)
 	{
-		int num = 0;
+		int numAlive = 0;
 		bool allDead = true;
 		foreach (Character c in levelMgr.enemies)
 		{
-			if ((c is Enemy) && ((Enemy)c).IsAlive)
+			if ((c is Enemy) && c.IsAlive)
 			{
-				num++;
+				numAlive++;
 				allDead = false;
 			}
 		}
 
-		if (numEnemies != num)
+		if (numEnemies != numAlive)
 		{
-			KillEnemy(numEnemies - num);
-			numEnemies = num;
+			KillEnemy(numEnemies - numAlive);
+			numEnemies = numAlive;
 		}
 
 		return allDead;

@@ -215,8 +215,8 @@ internal class WeaponManager
 			wep.weapon.Init(ratio);
 		}
 
-		ammoMax = new int[9];
-		ammo = new int[9];
+		ammoMax = new int[(int)AmmoType.AmmoAmount];
+		ammo = new int[(int)AmmoType.AmmoAmount];
 
 		ammoMax[0] = (int)Math.Round(50.0f * DB.GearMaxAmmo);
 		ammoMax[1] = (int)Math.Round(30.0f * DB.GearMaxAmmo);
@@ -250,11 +250,11 @@ internal class WeaponManager
 
 	internal void Shoot(float x, float y, float angle, Shots shots)
 	{
-		int shot = currentWeapon.weapon.Shoot(x, y, angle, shots, shells);
+		int ammoUsed = currentWeapon.weapon.Shoot(x, y, angle, shots, shells);
 
 		if (!DB.TweakEndlessAmmo)
 		{
-			ammo[(int)currentAmmoType]-= shot;
+			ammo[(int)currentAmmoType]-= ammoUsed;
 		}
 
 		if (ammo[(int)currentAmmoType] < 0)

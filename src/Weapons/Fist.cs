@@ -93,25 +93,25 @@ class Fist : Weapon
         if (stance == Stance.Ready)
         {
             // chance to change punch from a side to other.
-            int lastJab = 5;            // default
+            int rightChance = 5;            // default
             if (lastStance == Stance.Right)
             {
-                lastJab = 3;
+                rightChance = 3;
                 if (lastLastStance == Stance.Right) // double right
                 {
-                    lastJab = 2;
+                    rightChance = 2;
                 }
             }
             else
             {
-                lastJab = 7;
+                rightChance = 7;
                 if (lastLastStance == Stance.Left)  // double left.
                 {
-                    lastJab = 8;
+                    rightChance = 8;
                 }
             }
 
-            if (rand.Next(0, 10) < lastJab)
+            if (rand.Next(0, 10) < rightChance)
             {
                 stance = Stance.Right;
                 shootSprite = 2;
@@ -150,8 +150,8 @@ class Fist : Weapon
             dx = (float)(Math.Cos(angle - 1.8d) * 13.0 * ratio);
             dy = (float)(Math.Sin(angle - 1.8d) * 13.0 * ratio);
             shots.Add(x + dx, y + dy, angle - 1.8d, 12, 10, (int)HitType.NONE, false);
-            dx = (float)(Math.Cos(angle + 3.0d) * 1.0 * ratio);
-            dy = (float)(Math.Sin(angle + 3.0d) * 1.0 * ratio);
+            dx = (float)(Math.Cos(angle + 3.0d) * ratio);
+            dy = (float)(Math.Sin(angle + 3.0d) * ratio);
             shots.Add(x + dx, y + dy, angle + 3.14d, 12, 10, (int)HitType.NONE, false);
         }
         return (int)HitType.NONE;

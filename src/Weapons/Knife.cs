@@ -92,8 +92,8 @@ class Knife : Weapon
 		dy = (float)(Math.Sin(angle - 1.8) * 13) * ratio;
 		shots.Add(x + dx, y + dy, angle - 1.8f, 12, 10, 0, false);
 
-		dx = (float)(Math.Cos(angle + 3) * 1) * ratio;
-		dy = (float)(Math.Sin(angle + 3) * 1) * ratio;
+		dx = (float)Math.Cos(angle + 3) * ratio;
+		dy = (float)Math.Sin(angle + 3) * ratio;
 		shots.Add(x + dx, y + dy, angle + 3.14, 12, 10, 0, false);
 		return 0;
 	}
