@@ -46,7 +46,7 @@ internal class Enemy : Character
     }
 
     /// <summary>
-    /// 毎フレーム おきにupdate する.
+    /// Updated every frame.
     /// </summary>
     internal virtual void Update(LevelMgr level, float playerX, float playerY)
     {
@@ -71,7 +71,7 @@ internal class Enemy : Character
             }
             else
             {
-                dy = 0.1f;//割と小さい数値にして
+                dy = 0.1f;// a fairly small value
                 if (level.IsAllowedY(this, dy))
                 {
                     y += dy;

@@ -374,7 +374,7 @@ internal class Fly : Enemy
 
         if (isLeader)
         {
-            //なるべく ぶつからないように.
+            // avoid collisions as far as possible.
             fakeX = x;
             fakeY = y;
             x = 0;

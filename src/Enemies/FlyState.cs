@@ -1,6 +1,6 @@
 internal enum FlyState
 {
 	Resting,
-	Raiding, //dang tan cong
-	RaidEnd //da tan cong xong
+	Raiding, // attacking
+	RaidEnd // done attacking
 }
